@@ -1526,7 +1526,7 @@ namespace meldenex.control
         public void UpdateBuildingMode(ExtractorBuilding building, BuildingMode mode)
         {
             building.mode = mode;
-            if(mode == BuildingMode.None)
+            if(mode == BuildingMode.Off)
             {
                 building.SetWarning(WarningType.Off);
             }

@@ -166,8 +166,8 @@ namespace meldenex.control {
 
         void DeserializeDrills(Dictionary<string, object> objs, Dictionary<ResourceType, int> drills, List<ResourceType> rawResources) {
             for (int i = rawResources.Count - 1; i >= 0; i--) {
-                if (objs.ContainsKey(rawResources[i].ToString())) {
-                    drills[rawResources[i]] = System.Convert.ToInt32(objs[rawResources[i].ToString()]);
+                if (objs.ContainsKey(((int)rawResources[i]).ToString())) {
+                    drills[rawResources[i]] = System.Convert.ToInt32(objs[((int)rawResources[i]).ToString()]);
                 }
             }
         }

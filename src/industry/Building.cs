@@ -5,7 +5,6 @@ using meldenex.data.location;
 using meldenex.control;
 using meldenex.resources;
 using UnityEngine;
-using meldenex.drone;
 using meldenex.serialize;
 
 namespace meldenex.industry

@@ -3,7 +3,6 @@ using meldenex.industry.buildings;
 using meldenex.control;
 using meldenex.resources;
 using meldenex.data.location;
-using meldenex.drone;
 using meldenex.data;
 using meldenex.assets;
 using System;

@@ -155,7 +155,7 @@ namespace meldenex.data.location
 		/// With the TV boost, the amount is multiplied by the game's gold multiplier as a whole
 		/// number. Cash, session cash and lifetime cash always grow together.
 		/// </summary>
-		public void AddCash(double amount, bool useTVBoost)
+		public void AddCash(double amount, bool useTVBoost = true)
 		{
 			if (useTVBoost)
 			{
@@ -507,7 +507,7 @@ namespace meldenex.data.location
 				Tile tile2 = this.Neighboor(tile, (Direction)i);
 				if (tile2 != null && tile2.hasBuilding && tile2.building is ExtractorBuilding)
 				{
-					(tile2.building as ExtractorBuilding).RemoveDirectCargo(building as FactoryBuilding);
+					(tile2.building as ExtractorBuilding).RemoveDirectCargo(building);
 				}
 			}
 		}

@@ -11,7 +11,6 @@ using meldenex.industry.cards;
 using meldenex.resources;
 using meldenex.serialize;
 using DG.Tweening;
-using meldenex.drone;
 using meldenex.industry.equipment;
 using TMPro;
 

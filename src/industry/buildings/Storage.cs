@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using meldenex.control;
 using meldenex.data;
-using meldenex.drone;
 using meldenex.resources;
 using meldenex.serialize;
 

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using meldenex.app;
 using meldenex.control;
-using meldenex.control.sfx;
 using meldenex.data;
 using meldenex.ui.components;
 using Random = UnityEngine.Random;

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using meldenex.control;
-using meldenex.control.sfx;
 using meldenex.data;
 using meldenex.data.location;
 using meldenex.ui.components;

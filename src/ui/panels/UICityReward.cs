@@ -5,7 +5,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using meldenex.control;
 using meldenex.control.platforms;
-using meldenex.control.sfx;
 using meldenex.data;
 using meldenex.tasks.task;
 using meldenex.utils;

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using TMPro;
 using GameSparks;
 using GameSparks.Api;
-using GameSparks.Api.Messages;
 using meldenex.control;
 using meldenex.data;
 using meldenex.resources;

@@ -6,7 +6,6 @@ using TMPro;
 using GameSparks.Core;
 using GameSparks;
 using GameSparks.Api;
-using GameSparks.Api.Messages;
 
 using meldenex.utils;
 using meldenex.resources;
