@@ -899,7 +899,7 @@ namespace meldenex.control
 
                 // The game moves in whole one-second ticks; after a stall of 3.4 seconds the loop
                 // runs 3 ticks and keeps 0.4 for later.
-                if (_accumulatedDelta > 1)
+                if (_accumulatedDelta >= 1)
                 {
                     while (_accumulatedDelta >= 1)
                     {

@@ -1,0 +1,56 @@
+// The scene file's part that the engine stand-in cannot guess: list templates, the daily-reward slots, popups closed.
+using System.Collections.Generic;
+using UnityEngine;
+using meldenex.control;
+using meldenex.ui;
+using meldenex.ui.components;
+
+namespace Example
+{
+    public static class Scene
+    {
+        /// <summary>Starts a fresh scene over the given save folder and builds the game's objects in it.</summary>
+        public static GameControl Build(string dataPath)
+        {
+            Engine.Reset();
+            Application.persistentDataPath = dataPath;
+            GameControl game = new GameObject("GameControl").AddComponent<GameControl>();
+            UIGameControl ui = game.uiGame;
+
+            ui.createBuilding.CellTemplate = Template<UICreateBuildingType>();
+            ui.changeResource.CellTemplate = Template<UIResourceType>();
+            ui.buildingList.CityTemplate = Template<UIBuildingListCity>();
+            ui.buildingList.ExtractorTemplate = Template<UIBuildingListExtractorItem>();
+            ui.buildingList.FacrtoryTemplate = Template<UIBuildingListFactoryItem>();
+            ui.buildingList.StationTemplate = Template<UIBuildingListStation>();
+            ui.buildingList.TrainTemplate = Template<UIBuildingListTrainItem>();
+
+            Transform slots = new GameObject("DailyRewardSlots").transform;
+            ui.dailyReward.rewards = new List<UIDailyRewardSlot>();
+            for (int i = 0; i < 8; i++)
+            {
+                UIDailyRewardSlot slot = new GameObject("Slot" + i).AddComponent<UIDailyRewardSlot>();
+                slot.transform.SetParent(slots, false);
+                ui.dailyReward.rewards.Add(slot);
+            }
+            ui.dailyReward.currentReward.transform.SetParent(slots, false);
+
+            foreach (Component popup in new Component[] { ui.techReward, ui.dailyReward, ui.options, ui.zeppelinReward,
+                ui.cityReward, ui.timeTravel, ui.changeResourceHelp, ui.store, ui.succesfulPurchase, ui.changeResource,
+                ui.massDelete, ui.techLevelUp, ui.techTree, ui.createBuilding, ui.buildingList, ui.resume, ui.deleteConfirm,
+                ui.alert, ui.tasks, ui.controls, ui.taskOverlays.ZeppelinCrate })
+            {
+                popup.gameObject.SetActive(false);
+            }
+            return game;
+        }
+
+        static GameObject Template<T>() where T : Component
+        {
+            GameObject template = new GameObject(typeof(T).Name);
+            template.AddComponent<T>();
+            template.SetActive(false);
+            return template;
+        }
+    }
+}

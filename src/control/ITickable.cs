@@ -1,0 +1,7 @@
+namespace meldenex.control
+{
+    public interface ITickable
+    {
+        void TickUpdate();
+    }
+}

@@ -1,0 +1,4 @@
+namespace meldenex.industry.cards.effects
+{
+    public enum CardEffectType { SellPrice, Deposits, Storage }
+}

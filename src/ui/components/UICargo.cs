@@ -1,0 +1,28 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using meldenex.control;
+using meldenex.industry.transport;
+using meldenex.utils;
+
+namespace meldenex.ui.components
+{
+    /// <summary>
+    /// One cargo row of a train: resource icon, name and amount.
+    /// </summary>
+    public class UICargo : MonoBehaviour
+    {
+        public Image icon;
+        public TextMeshProUGUI label;
+
+        public Cargo cargo;
+
+        public void Setup(Cargo cargo)
+        {
+            this.cargo = cargo;
+            label.text = TypeUtil.GetTypeString(cargo.type.ToString()) + " " + Formater.FormatNumber(cargo.amount, true);
+            if (GameControl.game != null)
+                icon.sprite = GameControl.game.values.resourceIcons.ResolveType(cargo.type);
+        }
+    }
+}

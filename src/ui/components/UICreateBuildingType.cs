@@ -1,0 +1,68 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using meldenex.control;
+using meldenex.data;
+using meldenex.resources;
+using meldenex.utils;
+
+namespace meldenex.ui.components
+{
+    /// <summary>
+    /// One row of the create panel: a resource (an extractor for a raw material, else a factory)
+    /// with its build cost; the button is live only while cash covers the cost.
+    /// </summary>
+    public class UICreateBuildingType : MonoBehaviour
+    {
+        public delegate void ResourceSelected(ResourceType type);
+
+        public ResourceSelected resourceSelected;
+
+        public ResourceType type;
+        public double baseCost;
+
+        public Image icon;
+        public TextMeshProUGUI title;
+        public TextMeshProUGUI cost;
+        public Button button;
+
+        void Awake()
+        {
+            button.onClick.AddListener(OnClick);
+        }
+
+        void OnClick()
+        {
+            if (resourceSelected != null)
+                resourceSelected(type);
+        }
+
+        public void Setup(ResourceType type)
+        {
+            this.type = type;
+            title.text = TypeUtil.GetTypeString(type.ToString());
+            GameControl game = GameControl.game;
+            icon.sprite = game.values.resourceIcons.ResolveType(type);
+            Resource resource = game.map.mapValues.techValues.resources[type];
+            if (game.map.mapValues.rawMaterials.Contains(type))
+            {
+                int extractors = 0;
+                for (int i = game.map.extractorsBuildings.Count - 1; i >= 0; --i)
+                {
+                    if (game.map.extractorsBuildings[i].resource.type == type) extractors++;
+                }
+                baseCost = game.values.GetExtractorBaseCost(resource.baseCost, extractors + 1);
+            }
+            else
+            {
+                baseCost = resource.baseCost;
+            }
+            cost.text = Formater.FormatNumber(baseCost, true);
+        }
+
+        public void TickUpdate(double money)
+        {
+            button.interactable = money >= baseCost;
+        }
+    }
+}

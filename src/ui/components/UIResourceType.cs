@@ -1,0 +1,44 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using meldenex.control;
+using meldenex.data;
+using meldenex.utils;
+
+namespace meldenex.ui.components
+{
+    /// <summary>
+    /// One raw material of the change-tile picker; refill marks the tile's current resource.
+    /// </summary>
+    public class UIResourceType : MonoBehaviour
+    {
+        public UICreateBuildingType.ResourceSelected resourceSelected;
+
+        public ResourceType type;
+
+        public Image icon;
+        public TextMeshProUGUI title;
+        public Button button;
+        public GameObject refill;
+
+        void Awake()
+        {
+            button.onClick.AddListener(OnClick);
+        }
+
+        void OnClick()
+        {
+            if (resourceSelected != null)
+                resourceSelected(type);
+        }
+
+        public void Setup(ResourceType type)
+        {
+            this.type = type;
+            title.text = TypeUtil.GetTypeString(type.ToString());
+            if (GameControl.game != null)
+                icon.sprite = GameControl.game.values.resourceIcons.ResolveType(type);
+            refill.SetActive(false);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using UnityEngine.UI;
+
+namespace meldenex.ui.components
+{
+    public class UITapButton : Button
+    {
+    }
+}

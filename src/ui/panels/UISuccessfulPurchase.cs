@@ -1,0 +1,32 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+using meldenex.data;
+
+namespace meldenex.ui.panels
+{
+    /// <summary>
+    /// Confirms a booster that was bought or activated, with what it gave.
+    /// </summary>
+    public class UISuccessfulPurchase : UIWindow
+    {
+        public TextMeshProUGUI title;
+        public TextMeshProUGUI message;
+        public Button close;
+
+        public BoosterType booster;
+
+        void Awake()
+        {
+            close.onClick.AddListener(CloseWindow);
+        }
+
+        public void Open(BoosterType booster, string message)
+        {
+            this.booster = booster;
+            title.text = booster.ToString();
+            this.message.text = message;
+            OpenWindow();
+        }
+    }
+}
