@@ -16,6 +16,8 @@ namespace Example
             Application.persistentDataPath = dataPath;
             GameControl game = new GameObject("GameControl").AddComponent<GameControl>();
             UIGameControl ui = game.uiGame;
+            templates = new GameObject("Templates");
+            templates.SetActive(false);
 
             ui.createBuilding.CellTemplate = Template<UICreateBuildingType>();
             ui.changeResource.CellTemplate = Template<UIResourceType>();
@@ -45,11 +47,14 @@ namespace Example
             return game;
         }
 
+        static GameObject templates;
+
+        /// <summary>An active row under the inactive holder, as a prefab is: its copies are live rows.</summary>
         static GameObject Template<T>() where T : Component
         {
             GameObject template = new GameObject(typeof(T).Name);
+            template.transform.SetParent(templates.transform, false);
             template.AddComponent<T>();
-            template.SetActive(false);
             return template;
         }
     }
