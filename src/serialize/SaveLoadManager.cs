@@ -71,6 +71,7 @@ namespace meldenex.serialize
             if (data.TryGetValue(GameDataKey, out obj))
             {
                 game.gameData.Deserialize(obj as Dictionary<string, object>);
+                if (game.gameData.tvBoost) game.gameData.boostGoldMultiplier = 2;
             }
             if (data.TryGetValue(MapsKey, out obj))
             {

@@ -54,6 +54,11 @@ namespace meldenex.ui
         public UIResume resume;
         public UIConfirm deleteConfirm;
         public UIAlert alert;
+        public UIReward reward;
+        public UISpaceMap spaceMap;
+        public UIResetPanel resetPanel;
+        public Button openSpaceMap;
+        public Button openTechTree;
 
         public int newTechCount;
 
@@ -61,6 +66,8 @@ namespace meldenex.ui
         {
             createBuilding.resourceSelected += OnResourceSelected;
             openControl.onClick.AddListener(OpenCreate);
+            openSpaceMap.onClick.AddListener(() => spaceMap.Open());
+            openTechTree.onClick.AddListener(() => techTree.Open());
             if (deleteConfirm.close != null)
                 deleteConfirm.close.onClick.AddListener(() => GameControl.game.CloseWindow(deleteConfirm));
         }

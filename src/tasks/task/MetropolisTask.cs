@@ -110,14 +110,20 @@ namespace meldenex.tasks.task
             if (raws.Count == 0) { raws.AddRange(values.rawMaterials); }
             if (raws.Count == 0) { return ResourceType.None; }
 
+            // A new start city is given friendliness 2 only after its first request is picked.
             Tile tile = metropolis.tile;
-            int reach = Math.Max(2, metropolis.friendliness);
+            int reach = (tile.area != null && tile.area.type == AreaType.StartArea) ? Math.Max(2, metropolis.friendliness) : metropolis.friendliness;
             if (tile.area != null && tile.area.map != null)
             {
-                for (int i = 0; i < 6; i++)
+                // An extractor can be built on any reachable neighbour, so its raw material is
+                // asked for even before the tech tree makes it available.
+                foreach (List<ResourceType> kinds in new List<ResourceType>[] { raws, values.rawMaterials })
                 {
-                    Tile t = tile.area.map.Neighboor(tile, (Direction)i);
-                    if (t != null && t.baseResource != null && t.friendlinessLevel <= reach && raws.Contains(t.baseResource.type)) { return t.baseResource.type; }
+                    for (int i = 0; i < 6; i++)
+                    {
+                        Tile t = tile.area.map.Neighboor(tile, (Direction)i);
+                        if (t != null && t.baseResource != null && t.friendlinessLevel <= reach && kinds.Contains(t.baseResource.type)) { return t.baseResource.type; }
+                    }
                 }
                 foreach (Tile t in tile.area.tiles)
                 {

@@ -17,6 +17,8 @@ namespace meldenex.ui.panels
         public UITaskReward reward;
         public Button close;
 
+        bool watching;
+
         void Awake()
         {
             close.onClick.AddListener(CloseWindow);
@@ -25,7 +27,25 @@ namespace meldenex.ui.panels
         public override void OpenWindow()
         {
             base.OpenWindow();
+            if (!watching && GameControl.game != null && GameControl.game.taskControl != null)
+            {
+                GameControl.game.taskControl.taskUpdated += OnTaskUpdated;
+                watching = true;
+            }
             Refresh();
+        }
+
+        /// <summary>
+        /// GameControl has paid a finished story task and moved on already: the tasks button
+        /// shows once the tutorial is over, and a map task's reward is shown.
+        /// </summary>
+        void OnTaskUpdated(TaskBase task)
+        {
+            if (task.type == TaskType.Metropolis) return;
+            GameControl game = GameControl.game;
+            TaskBase current = game.taskControl.currentTask;
+            game.uiGame.TasksControl.SetActive(current != null && current.type != TaskType.Tutorial);
+            if (task.type == TaskType.Map) game.uiGame.reward.Open(task);
         }
 
         public void Refresh()
