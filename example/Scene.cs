@@ -28,14 +28,9 @@ namespace Example
             ui.buildingList.TrainTemplate = Template<UIBuildingListTrainItem>();
 
             Transform slots = new GameObject("DailyRewardSlots").transform;
-            ui.dailyReward.rewards = new List<UIDailyRewardSlot>();
-            for (int i = 0; i < 8; i++)
-            {
-                UIDailyRewardSlot slot = new GameObject("Slot" + i).AddComponent<UIDailyRewardSlot>();
-                slot.transform.SetParent(slots, false);
-                ui.dailyReward.rewards.Add(slot);
-            }
-            ui.dailyReward.currentReward.transform.SetParent(slots, false);
+            ui.dailyReward.rewards = new List<UIDailyRewardSlot>() { ui.dailyReward.currentReward };
+            for (int i = 1; i < 8; i++) ui.dailyReward.rewards.Add(new GameObject("Slot" + i).AddComponent<UIDailyRewardSlot>());
+            foreach (UIDailyRewardSlot slot in ui.dailyReward.rewards) slot.transform.SetParent(slots, false);
 
             foreach (Component popup in new Component[] { ui.techReward, ui.dailyReward, ui.options, ui.zeppelinReward,
                 ui.cityReward, ui.timeTravel, ui.changeResourceHelp, ui.store, ui.succesfulPurchase, ui.changeResource,

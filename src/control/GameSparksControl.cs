@@ -20,6 +20,7 @@ namespace meldenex.control
         const string UpdatePlayerEvent = "UPDATE_PLAYER";
         const string ErrorEvent = "LOG_ERROR";
 
+        // ProductionBoost has no price: ActivateBooster grants nothing for it, so it is not sold.
         static readonly Dictionary<BoosterType, int> CrystalPrices = new Dictionary<BoosterType, int>
         {
             { BoosterType.DoubleProduction4, 2 },
@@ -27,7 +28,6 @@ namespace meldenex.control
             { BoosterType.ResetKeep, 10 },
             { BoosterType.InstaReplenish, 1 },
             { BoosterType.InstaUpgrade, 2 },
-            { BoosterType.ProductionBoost, 5 },
             { BoosterType.ChangeTile, 1 },
             { BoosterType.Coins1, 1 },
             { BoosterType.Coins2, 5 },
@@ -160,7 +160,7 @@ namespace meldenex.control
             }
             else
             {
-                game.uiGame.store.gameObject.SetActive(true);
+                game.uiGame.store.Open();
             }
         }
     }

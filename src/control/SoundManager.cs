@@ -4,7 +4,7 @@ namespace meldenex.control
 {
     /// <summary>
     /// No audio plays here; the manager keeps the volume and mute flags in PlayerPrefs and
-    /// records the last music and sound asked for.
+    /// records the last music and sound that would play (none while muted).
     /// </summary>
     public static class SoundManager
     {
@@ -22,7 +22,7 @@ namespace meldenex.control
 
         public static void PlayMusic(string name)
         {
-            lastMusic = name;
+            if (!GetMusicMuted()) lastMusic = name;
         }
 
         public static void PlaySound(string name)

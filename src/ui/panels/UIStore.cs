@@ -45,6 +45,12 @@ namespace meldenex.ui.panels
             close.onClick.AddListener(CloseWindow);
         }
 
+        // ActivateBooster hides the store directly; this takes it off the open-window list too.
+        void OnDisable()
+        {
+            if (GameControl.game != null) GameControl.game.CloseWindow(this);
+        }
+
         void Bind(Button button, BoosterType booster)
         {
             button.onClick.AddListener(() => GameControl.game.BuyBooster(booster));
