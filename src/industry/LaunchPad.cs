@@ -102,6 +102,22 @@ namespace meldenex.industry
             if (data.TryGetValue(Fields.BuildingUpperParts, out tmp)) { upperParts = Convert.ToInt64(tmp); }
             if (data.TryGetValue(Fields.BuildingLowerParts, out tmp)) { lowerParts = Convert.ToInt64(tmp); }
             if (data.TryGetValue(Fields.BuildingLastLaunch, out tmp)) { lastLaunch = new DateTime(Convert.ToInt64(tmp)); }
+            LinkNeighbours();
+        }
+
+        /// <summary>
+        /// Map.UpdateNeighboors relinks no launch pad after a load; factories load first, so the
+        /// pad asks its neighbouring part factories to send to it again.
+        /// </summary>
+        void LinkNeighbours()
+        {
+            if (tile.area == null || tile.area.map == null) { return; }
+            for (int i = 0; i < 6; i++)
+            {
+                Tile t = tile.area.map.Neighboor(tile, (Direction)i);
+                ExtractorBuilding producer = t != null && t.hasBuilding ? t.building as ExtractorBuilding : null;
+                if (producer != null && HasCraftingRequirement(producer.GetProductionType())) { producer.AddDirectCargo(this); }
+            }
         }
     }
 }

@@ -33,6 +33,8 @@ namespace meldenex.ui.panels
         public Button newTrain;
         public Button launch;
         public Button replenish;
+        public Button rename;
+        public UIRenameBuilding renameBuilding;
 
         public UIStation stationView;
         public UITrainPanel train;
@@ -49,10 +51,25 @@ namespace meldenex.ui.panels
             remove.onClick.AddListener(() => { if (Selected() != null) GameControl.game.ConfirmDeleteBuilding(); });
             unlock.onClick.AddListener(() => { if (Selected() is UnlockBuilding) GameControl.game.UnlockArea(Selected() as UnlockBuilding); });
             boost.onClick.AddListener(() => { if (Selected() is Metropolis) GameControl.game.BoostMetropolis(Selected() as Metropolis); });
-            launch.onClick.AddListener(() => { if (Selected() is LaunchPad) GameControl.game.LaunchRockets(Selected() as LaunchPad); });
+            launch.onClick.AddListener(Launch);
             replenish.onClick.AddListener(() => { if (tile != null) GameControl.game.ReplenishDeposits(tile); });
             newTrain.onClick.AddListener(OnNewTrain);
+            rename.onClick.AddListener(OpenRename);
+            renameBuilding.confirmed += OnRenamed;
             train.gameObject.SetActive(false);
+            renameBuilding.gameObject.SetActive(false);
+        }
+
+        void OpenRename()
+        {
+            renameBuilding.gameObject.SetActive(true);
+            renameBuilding.Open(GameControl.game.GetBuildingName());
+        }
+
+        void OnRenamed()
+        {
+            GameControl.game.SetBuildingName(renameBuilding.newName.text);
+            renameBuilding.gameObject.SetActive(false);
         }
 
         Building Selected()
@@ -64,6 +81,15 @@ namespace meldenex.ui.panels
         {
             if (tile != null && !tile.hasBuilding && tile.hasAccess)
                 GameControl.game.Create(type);
+        }
+
+        void Launch()
+        {
+            LaunchPad pad = Selected() as LaunchPad;
+            if (pad == null) return;
+            if (pad.rockets > 0 && (System.DateTime.Now - pad.lastLaunch).Days >= 1)
+                GameControl.game.uiGame.resetPanel.Open(pad);
+            GameControl.game.LaunchRockets(pad);
         }
 
         void OnNewTrain()
@@ -91,6 +117,7 @@ namespace meldenex.ui.panels
             upgrade.gameObject.SetActive(producer);
             storage.gameObject.SetActive(producer);
             remove.gameObject.SetActive(selected != null && selected.type != BuildingType.Metropolis && selected.type != BuildingType.Unlock);
+            rename.gameObject.SetActive(selected != null && selected.type != BuildingType.Unlock);
             unlock.gameObject.SetActive(selected is UnlockBuilding);
             boost.gameObject.SetActive(selected is Metropolis);
             newTrain.gameObject.SetActive(selected is TrainStation);

@@ -20,6 +20,7 @@ namespace meldenex.ui.panels
         public Button gold;
         public Button key;
         public Button colonists;
+        public Button reset;
         public Button close;
 
         public int selectedTab;
@@ -31,6 +32,7 @@ namespace meldenex.ui.panels
             gold.onClick.AddListener(() => Buy(TechSpecialType.Gold));
             key.onClick.AddListener(() => Buy(TechSpecialType.Key));
             colonists.onClick.AddListener(() => Buy(TechSpecialType.Colonists));
+            reset.onClick.AddListener(() => { CloseWindow(); GameControl.game.ResetGame(); });
             close.onClick.AddListener(CloseWindow);
         }
 
