@@ -161,23 +161,24 @@ namespace meldenex.assets.values
         }
 
         /// <summary>
-        /// Building the resource of the current tab, techTreeTabs[level], raises the level.
+        /// Building the resource of the current tab, the newest one unlocked (techTreeTabs[level - 1]),
+        /// raises the level; GameControl then shows the tab just reached at techLevel - 1.
         /// </summary>
         public bool UpdateTechLevel(int level, ResourceType type)
         {
             int index;
-            if (!NormalizeTechLevel(level, out index)) { return false; }
+            if (!NormalizeTechLevel(level - 1, out index)) { return false; }
             return techTreeTabs[index] == type;
         }
 
         /// <summary>
-        /// The tabs up to and including the level are available; those not available before and
-        /// not yet built are marked new.
+        /// The tabs below the level are available (level 1: the first tab only, as the tech tree
+        /// shows); those not available before and not yet built are marked new.
         /// </summary>
         public void UpdateUnlocked(int level)
         {
             List<ResourceType> available = new List<ResourceType>();
-            for (int i = 0; i < techTreeTabs.Count && i <= level; i++)
+            for (int i = 0; i < techTreeTabs.Count && i < level; i++)
             {
                 ResourceType type = techTreeTabs[i];
                 available.Add(type);
@@ -201,9 +202,16 @@ namespace meldenex.assets.values
             newMaterials.Remove(type);
         }
 
+        /// <summary>
+        /// The map's buildings are gone (new game, load, reset): the tech state goes back to level 1
+        /// until the map's own level is applied again.
+        /// </summary>
         public void ClearBuildings()
         {
             buildings.Clear();
+            resourcesAvailable.Clear();
+            newMaterials.Clear();
+            UpdateUnlocked(1);
         }
 
         //
