@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using meldenex.control;
 using meldenex.data;
 using meldenex.resources;
-using meldenex.utils;
 
 namespace meldenex.ui.components
 {
@@ -12,37 +11,18 @@ namespace meldenex.ui.components
     /// One row of the create panel: a resource (an extractor for a raw material, else a factory)
     /// with its build cost; the button is live only while cash covers the cost.
     /// </summary>
-    public class UICreateBuildingType : MonoBehaviour
+    public class UICreateBuildingType : UIResourceType
     {
         public delegate void ResourceSelected(ResourceType type);
 
-        public ResourceSelected resourceSelected;
-
-        public ResourceType type;
         public double baseCost;
 
-        public Image icon;
-        public TextMeshProUGUI title;
         public TextMeshProUGUI cost;
-        public Button button;
 
-        void Awake()
+        public new void Setup(ResourceType type)
         {
-            button.onClick.AddListener(OnClick);
-        }
-
-        void OnClick()
-        {
-            if (resourceSelected != null)
-                resourceSelected(type);
-        }
-
-        public void Setup(ResourceType type)
-        {
-            this.type = type;
-            title.text = TypeUtil.GetTypeString(type.ToString());
+            base.Setup(type);
             GameControl game = GameControl.game;
-            icon.sprite = game.values.resourceIcons.ResolveType(type);
             Resource resource = game.map.mapValues.techValues.resources[type];
             if (game.map.mapValues.rawMaterials.Contains(type))
             {

@@ -8,7 +8,8 @@ using meldenex.utils;
 namespace meldenex.ui.components
 {
     /// <summary>
-    /// One raw material of the change-tile picker; refill marks the tile's current resource.
+    /// One resource row that reports its type when clicked: the change-tile picker's (refill marks the tile's
+    /// current resource) and, with a cost, the create panel's.
     /// </summary>
     public class UIResourceType : MonoBehaviour
     {
