@@ -173,6 +173,7 @@ namespace meldenex.industry.transport
 
         public void EnableStop(ExtractorBuilding extractor, Building target)
         {
+            if (extractor == null || target == null) { return; }
             for (int i = 0; i < stopSources.Count; i++)
             {
                 if (stopSources[i] == extractor && stopTargets[i] == target) { return; }
@@ -188,27 +189,15 @@ namespace meldenex.industry.transport
         }
 
         /// <summary>
-        /// Stops follow the buildings beside the route: gone ones are dropped and every extractor
-        /// whose product a building beside another station needs becomes a stop.
+        /// Drops the stops whose extractor or target building is gone.
         /// </summary>
         public void UpdateStops()
         {
-            DisableAllStops();
-            for (int i = 0; i < route.Count; i++)
+            for (int i = stopSources.Count - 1; i >= 0; i--)
             {
-                for (int d = 0; d < 6; d++)
-                {
-                    ExtractorBuilding source = BuildingAt(route[i].tile, d) as ExtractorBuilding;
-                    for (int j = 0; source != null && j < route.Count; j++)
-                    {
-                        if (route[j].tile == route[i].tile) { continue; }
-                        for (int e = 0; e < 6; e++)
-                        {
-                            Building target = BuildingAt(route[j].tile, e);
-                            if (target != null && target != source && target.HasCraftingRequirement(source.GetProductionType())) { EnableStop(source, target); }
-                        }
-                    }
-                }
+                if (Exists(stopSources[i]) && Exists(stopTargets[i])) { continue; }
+                stopSources.RemoveAt(i);
+                stopTargets.RemoveAt(i);
             }
         }
 
@@ -326,9 +315,10 @@ namespace meldenex.industry.transport
             List<int> ids = new List<int>();
             for (int i = 0; i < route.Count; i++) { ids.Add(route[i].tile.id); }
             data.Add(Fields.Route, ids);
-            // A train waiting for its path saves the one it would take, because a train loaded
-            // without a path is put back on the first station alone.
+            // A train waiting for its path saves the one it would take, or else the tile it stands
+            // on, because a train loaded without a path is put back on the first station alone.
             List<Tile> tiles = hasPath ? path : (route.Count >= 2 && currenTile != null ? MapOf(currenTile).FindPath(currenTile, NextStation().tile) : null);
+            if (tiles == null && currenTile != null) { tiles = new List<Tile>() { currenTile }; }
             ids = new List<int>();
             for (int i = 0; tiles != null && i < tiles.Count; i++) { ids.Add(tiles[i].id); }
             data.Add(Fields.Path, ids);
