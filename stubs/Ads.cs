@@ -5,8 +5,6 @@ namespace Advertising
 {
     public static class AdNetwork
     {
-        public static int shown;
-
         public static bool IsReady()
         {
             return true;
@@ -14,7 +12,6 @@ namespace Advertising
 
         public static void Show(Action<bool> finished)
         {
-            shown++;
             if (finished != null)
                 finished(true);
         }

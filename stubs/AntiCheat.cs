@@ -69,8 +69,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         }
 
         public static void SetLong(string key, long value) { PlayerPrefs.SetString(key, value.ToString(CultureInfo.InvariantCulture)); }
-
-        public static void DeleteKey(string key) { PlayerPrefs.DeleteKey(key); }
     }
 }
 

@@ -7,12 +7,12 @@ namespace DG.Tweening
 {
     public delegate void TweenCallback();
 
-    public enum Ease { Linear, OutQuad, InOutQuad, OutBounce }
+    public enum Ease { Linear, OutBounce }
 
     public class Tween
     {
         internal float duration, elapsed;
-        internal Ease ease = Ease.OutQuad;
+        internal Ease ease = Ease.Linear;
         internal TweenCallback onComplete;
         internal bool killed;
 
@@ -112,8 +112,6 @@ namespace DG.Tweening
         {
             switch (ease)
             {
-                case Ease.OutQuad: return t * (2f - t);
-                case Ease.InOutQuad: return t < 0.5f ? 2f * t * t : 1f - 2f * (1f - t) * (1f - t);
                 case Ease.OutBounce:
                     if (t < 1f / 2.75f) return 7.5625f * t * t;
                     if (t < 2f / 2.75f) { t -= 1.5f / 2.75f; return 7.5625f * t * t + 0.75f; }

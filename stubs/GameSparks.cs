@@ -134,11 +134,6 @@ namespace GameSparks.Core
             this.data = data ?? new Dictionary<string, object>();
         }
 
-        public bool ContainsKey(string key)
-        {
-            return data.ContainsKey(key);
-        }
-
         object Get(string key)
         {
             object value;
@@ -157,13 +152,6 @@ namespace GameSparks.Core
             object value = Get(key);
             if (value == null) return null;
             return Convert.ToInt64(value, CultureInfo.InvariantCulture);
-        }
-
-        public int? GetInt(string key)
-        {
-            object value = Get(key);
-            if (value == null) return null;
-            return Convert.ToInt32(value, CultureInfo.InvariantCulture);
         }
 
         public bool? GetBoolean(string key)
@@ -196,17 +184,14 @@ namespace GameSparks.Api.Requests
 
     public class AuthenticationRequest : GSRequest<AuthenticationResponse>
     {
-        string playerId;
-
         public AuthenticationRequest SetPlayerId(string playerId)
         {
-            this.playerId = playerId;
             return this;
         }
 
         protected override AuthenticationResponse Answer()
         {
-            return new AuthenticationResponse(playerId);
+            return new AuthenticationResponse();
         }
     }
 
@@ -239,19 +224,12 @@ namespace GameSparks.Api.Responses
     public class AuthenticationResponse
     {
         public bool HasErrors { get; private set; }
-        public string UserId { get; private set; }
-
-        public AuthenticationResponse(string userId)
-        {
-            UserId = string.IsNullOrEmpty(userId) ? "local-player" : userId;
-        }
     }
 
     public class LogEventResponse
     {
         public bool HasErrors { get; private set; }
         public GSData ScriptData { get; private set; }
-        public string Errors { get; private set; }
 
         public LogEventResponse(GSData scriptData)
         {

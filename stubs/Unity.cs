@@ -49,13 +49,9 @@ namespace UnityEngine
 
         public static bool operator !=(Object a, Object b) { return !(a == b); }
 
-        public static implicit operator bool(Object o) { return !IsNull(o); }
-
         public override bool Equals(object other) { return ReferenceEquals(this, other) || (other == null && destroyed); }
 
         public override int GetHashCode() { return base.GetHashCode(); }
-
-        public override string ToString() { return name; }
     }
 
     public sealed class GameObject : Object
@@ -110,12 +106,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        public T GetComponentInChildren<T>(bool includeInactive = false)
-        {
-            T[] all = GetComponentsInChildren<T>(includeInactive);
-            return all.Length > 0 ? all[0] : default(T);
-        }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             List<T> found = new List<T>();
@@ -134,10 +124,6 @@ namespace UnityEngine
 
         public GameObject gameObject { get { return go; } }
         public RectTransform transform { get { return go.transform; } }
-        public override string name { get { return go.name; } set { go.name = value; } }
-
-        public T GetComponent<T>() { return go.GetComponent<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive = false) { return go.GetComponentInChildren<T>(includeInactive); }
     }
 
     public class Behaviour : Component
@@ -173,11 +159,8 @@ namespace UnityEngine
         internal Transform parentT;
         internal readonly List<Transform> children = new List<Transform>();
         public Vector3 localPosition;
-        public Vector3 localScale = Vector3.one;
 
         public Transform parent { get { return parentT; } set { SetParent(value); } }
-        public int childCount { get { return children.Count; } }
-        public Transform GetChild(int index) { return children[index]; }
 
         public Vector3 position
         {
@@ -223,17 +206,9 @@ namespace UnityEngine
         internal MonoBehaviour owner;
         internal bool done;
         internal int waitFrame;
-        internal double waitTime = -1;
-        internal Coroutine waitFor;
     }
 
     public sealed class WaitForEndOfFrame { }
-
-    public sealed class WaitForSeconds
-    {
-        internal float seconds;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
 
     public class Sprite : Object
     {
@@ -244,64 +219,20 @@ namespace UnityEngine
     {
         readonly Dictionary<string, bool> bools = new Dictionary<string, bool>();
         public void SetBool(string name, bool value) { bools[name] = value; }
-        public bool GetBool(string name) { bool v; return bools.TryGetValue(name, out v) && v; }
-    }
-
-    public class Camera : Behaviour
-    {
-        static Camera _main;
-        public float orthographicSize = 5f;
-
-        public static Camera main
-        {
-            get
-            {
-                if (_main != null) return _main;
-                foreach (GameObject g in Engine.objects)
-                    if ((_main = g.GetComponent<Camera>()) != null) return _main;
-                _main = new GameObject("Main Camera").AddComponent<Camera>();
-                return _main;
-            }
-        }
-
-        internal static void Forget() { _main = null; }
-
-        float Scale { get { return 2f * orthographicSize / Screen.height; } }
-
-        public Vector3 ScreenToWorldPoint(Vector3 p)
-        {
-            Vector3 c = transform.position;
-            return new Vector3(c.x + (p.x - Screen.width / 2f) * Scale, c.y + (p.y - Screen.height / 2f) * Scale, c.z + p.z);
-        }
-
-        public Vector3 WorldToScreenPoint(Vector3 p)
-        {
-            Vector3 c = transform.position;
-            return new Vector3((p.x - c.x) / Scale + Screen.width / 2f, (p.y - c.y) / Scale + Screen.height / 2f, p.z - c.z);
-        }
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)] public sealed class SpaceAttribute : Attribute { public SpaceAttribute(float height = 8) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
 
     public struct Vector2
     {
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
-        public static Vector2 zero { get { return new Vector2(0, 0); } }
-        public static Vector2 one { get { return new Vector2(1, 1); } }
         public void Set(float newX, float newY) { x = newX; y = newY; }
-        public static float Distance(Vector2 a, Vector2 b) { return (float)Math.Sqrt((a.x - b.x) * (a.x - b.x) + (a.y - b.y) * (a.y - b.y)); }
         public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
         public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
         public static Vector2 operator *(Vector2 a, float f) { return new Vector2(a.x * f, a.y * f); }
-        public static Vector2 operator *(float f, Vector2 a) { return a * f; }
-        public static Vector2 operator /(Vector2 a, float f) { return new Vector2(a.x / f, a.y / f); }
         public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-        public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y); }
     }
 
     public struct Vector3
@@ -309,20 +240,9 @@ namespace UnityEngine
         public float x, y, z;
         public Vector3(float x, float y, float z = 0f) { this.x = x; this.y = y; this.z = z; }
         public static Vector3 zero { get { return new Vector3(0, 0, 0); } }
-        public static Vector3 one { get { return new Vector3(1, 1, 1); } }
-        public void Set(float newX, float newY, float newZ) { x = newX; y = newY; z = newZ; }
-        public static float Distance(Vector3 a, Vector3 b)
-        {
-            Vector3 d = a - b;
-            return (float)Math.Sqrt(d.x * d.x + d.y * d.y + d.z * d.z);
-        }
         public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
-        public static Vector3 operator *(Vector3 a, float f) { return new Vector3(a.x * f, a.y * f, a.z * f); }
-        public static Vector3 operator *(float f, Vector3 a) { return a * f; }
-        public static Vector3 operator /(Vector3 a, float f) { return new Vector3(a.x / f, a.y / f, a.z / f); }
         public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0f); }
-        public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z); }
     }
 
     public struct Rect
@@ -336,36 +256,17 @@ namespace UnityEngine
         public bool Contains(Vector2 p) { return p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax; }
     }
 
-    public struct Color
-    {
-        public float r, g, b, a;
-        public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
-        public static Color white { get { return new Color(1, 1, 1); } }
-        public static Color black { get { return new Color(0, 0, 0); } }
-        public static Color red { get { return new Color(1, 0, 0); } }
-        public static Color green { get { return new Color(0, 1, 0); } }
-        public static Color clear { get { return new Color(0, 0, 0, 0); } }
-    }
-
     public static class Mathf
     {
         public static float Min(float a, float b) { return a < b ? a : b; }
         public static int Min(int a, int b) { return a < b ? a : b; }
-        public static float Max(float a, float b) { return a > b ? a : b; }
         public static int Max(int a, int b) { return a > b ? a : b; }
         public static float Abs(float f) { return Math.Abs(f); }
-        public static int Abs(int i) { return Math.Abs(i); }
         public static float Floor(float f) { return (float)Math.Floor(f); }
         public static int FloorToInt(float f) { return (int)Math.Floor(f); }
-        public static float Ceil(float f) { return (float)Math.Ceiling(f); }
-        public static int CeilToInt(float f) { return (int)Math.Ceiling(f); }
-        public static float Round(float f) { return (float)Math.Round(f); }
         public static int RoundToInt(float f) { return (int)Math.Round(f); }
         public static float Clamp(float v, float min, float max) { return v < min ? min : v > max ? max : v; }
-        public static int Clamp(int v, int min, int max) { return v < min ? min : v > max ? max : v; }
         public static float Clamp01(float v) { return Clamp(v, 0f, 1f); }
-        public static float Pow(float f, float p) { return (float)Math.Pow(f, p); }
-        public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
     }
 
     public static class Random
@@ -373,14 +274,11 @@ namespace UnityEngine
         static System.Random rng = new System.Random();
         public static float value { get { return (float)rng.NextDouble(); } }
         public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
-        public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
-        public static void InitState(int seed) { rng = new System.Random(seed); }
     }
 
     public static class Debug
     {
         public static void Log(object message) { Console.WriteLine(message); }
-        public static void LogWarning(object message) { Console.Error.WriteLine(message); }
         public static void LogError(object message) { Console.Error.WriteLine(message); }
     }
 
@@ -388,9 +286,6 @@ namespace UnityEngine
     {
         internal static double elapsed;
         public static float deltaTime { get; internal set; }
-        public static float time { get { return (float)elapsed; } }
-        public static int frameCount { get { return Engine.frame; } }
-        public static float timeScale = 1f;
     }
 
     public static class Screen
@@ -399,7 +294,7 @@ namespace UnityEngine
         public static int height { get { return 1920; } }
     }
 
-    public enum KeyCode { None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32, Mouse0 = 323 }
+    public enum KeyCode { Escape = 27 }
 
     public static class Input
     {
@@ -408,18 +303,14 @@ namespace UnityEngine
         public static bool multiTouchEnabled { get; set; }
         public static Vector3 mousePosition { get; internal set; }
         public static bool GetKeyUp(KeyCode key) { return keys.Contains(key); }
-        public static bool GetKeyDown(KeyCode key) { return keys.Contains(key); }
         public static bool GetMouseButtonUp(int button) { return button == 0 && mouseUp; }
-        public static bool GetMouseButtonDown(int button) { return button == 0 && mouseUp; }
     }
 
     public static class Application
     {
         public static string persistentDataPath = Path.Combine(Path.GetTempPath(), "unity-standin-data");
         public static readonly List<string> openedURLs = new List<string>();
-        public static bool quitRequested;
         public static void OpenURL(string url) { openedURLs.Add(url); }
-        public static void Quit() { quitRequested = true; }
     }
 
     public static class PlayerPrefs
@@ -475,8 +366,6 @@ namespace UnityEngine
         public static void SetFloat(string key, float value) { Set(key, 'f', value.ToString("R", CultureInfo.InvariantCulture)); }
         public static void SetString(string key, string value) { Set(key, 's', value ?? ""); }
         public static bool HasKey(string key) { return Data.ContainsKey(key); }
-        public static void DeleteKey(string key) { if (Data.Remove(key)) Save(); }
-        public static void DeleteAll() { Data.Clear(); Save(); }
 
         public static void Save()
         {
@@ -513,13 +402,10 @@ namespace UnityEngine
             Input.mouseUp = tapPending = false;
             Input.mousePosition = Vector3.zero;
             Application.openedURLs.Clear();
-            Application.quitRequested = false;
             playing = false;
             frame = 0;
             Time.elapsed = 0;
             Time.deltaTime = 0;
-            Time.timeScale = 1f;
-            Camera.Forget();
             PlayerPrefs.Forget();
             DG.Tweening.TweenRunner.Clear();
         }
@@ -537,7 +423,7 @@ namespace UnityEngine
         public static void RunFrame(float deltaTime = 1f)
         {
             frame++;
-            Time.deltaTime = deltaTime * Time.timeScale;
+            Time.deltaTime = deltaTime;
             Time.elapsed += Time.deltaTime;
             Input.keys.UnionWith(pressed);
             pressed.Clear();
@@ -598,12 +484,7 @@ namespace UnityEngine
             if (!more) { c.done = true; return; }
             object y = c.routine.Current;
             c.waitFrame = frame + 1;
-            c.waitTime = -1;
-            c.waitFor = null;
             if (y is WaitForEndOfFrame && !inCoroutineStep) c.waitFrame = frame;
-            else if (y is WaitForSeconds) c.waitTime = Time.elapsed + ((WaitForSeconds)y).seconds - 1e-4;
-            else if (y is Coroutine) c.waitFor = (Coroutine)y;
-            else if (y is IEnumerator) c.waitFor = StartCoroutine(c.owner, (IEnumerator)y);
         }
 
         static void StepCoroutines()
@@ -613,7 +494,7 @@ namespace UnityEngine
             {
                 if (c.done) continue;
                 if (c.owner.destroyed) { c.done = true; continue; }
-                bool ready = c.waitFor != null ? c.waitFor.done : frame >= c.waitFrame && Time.elapsed >= c.waitTime;
+                bool ready = frame >= c.waitFrame;
                 if (ready) Advance(c);
             }
             inCoroutineStep = false;
@@ -662,7 +543,6 @@ namespace UnityEngine
                 if (mb.enabled && !mb.onEnabled && !mb.destroyed && g.activeInHierarchy)
                 {
                     mb.onEnabled = true;
-                    Call(mb, "OnEnable");
                 }
             }
         }
@@ -722,7 +602,6 @@ namespace UnityEngine
             if (mb != null)
             {
                 mb.StopAllCoroutines();
-                if (mb.awoken) Call(mb, "OnDestroy");
                 behaviours.Remove(mb);
                 pendingStart.Remove(mb);
             }
@@ -780,7 +659,6 @@ namespace UnityEngine
             GameObject g = new GameObject(source.name);
             g.activeSelf = source.activeSelf;
             g.transform.localPosition = source.transform.localPosition;
-            g.transform.localScale = source.transform.localScale;
             map[source] = g;
             map[source.transform] = g.transform;
             for (int i = 1; i < source.components.Count; i++)

@@ -13,7 +13,6 @@ namespace UnityEngine.Events
         readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) { listeners.Add(call); }
         public void RemoveListener(UnityAction call) { listeners.Remove(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
         public void Invoke() { foreach (UnityAction a in listeners.ToArray()) a(); }
     }
 
@@ -21,18 +20,13 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) { listeners.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { listeners.Remove(call); }
-        public void RemoveAllListeners() { listeners.Clear(); }
         public void Invoke(T0 arg0) { foreach (UnityAction<T0> a in listeners.ToArray()) a(arg0); }
     }
 }
 
 namespace UnityEngine.EventSystems
 {
-    public class PointerEventData
-    {
-        public Vector2 position;
-    }
+    public class PointerEventData { }
 
     public interface IPointerClickHandler
     {
@@ -44,8 +38,6 @@ namespace UnityEngine.UI
 {
     public class Graphic : MonoBehaviour
     {
-        [SerializeField] Color m_Color = Color.white;
-        public Color color { get { return m_Color; } set { m_Color = value; } }
         public RectTransform rectTransform { get { return transform; } }
     }
 
@@ -90,27 +82,7 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Slider : Selectable
-    {
-        public class SliderEvent : UnityEvent<float> { }
-
-        [SerializeField] float m_Value;
-        public float minValue = 0f;
-        public float maxValue = 1f;
-        public readonly SliderEvent onValueChanged = new SliderEvent();
-
-        public float value
-        {
-            get { return m_Value; }
-            set
-            {
-                float v = Mathf.Clamp(value, minValue, maxValue);
-                if (m_Value == v) return;
-                m_Value = v;
-                onValueChanged.Invoke(v);
-            }
-        }
-    }
+    public class Slider : Selectable { }
 
     public class InputField : Selectable
     {
@@ -132,7 +104,6 @@ namespace UnityEngine.UI
 
     public class ScrollRect : MonoBehaviour
     {
-        public RectTransform content;
         public float verticalNormalizedPosition = 1f;
     }
 
