@@ -5,6 +5,5 @@ namespace meldenex.data
         public const string TrainPathI = "trainPathI";
         public const string TrainRouteI = "trainRouteI";
         public const string TrainAtStation = "trainAtStation";
-        public const string TrainStopped = "trainStopped";
     }
 }

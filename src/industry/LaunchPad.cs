@@ -31,8 +31,7 @@ namespace meldenex.industry
 
         bool OnMars()
         {
-            if (tile.area != null && tile.area.map != null) { return tile.area.map.mapArea == MapAreaType.Mars; }
-            return GameControl.game != null && GameControl.game.map != null && GameControl.game.map.mapArea == MapAreaType.Mars;
+            return tile.area.map.mapArea == MapAreaType.Mars;
         }
 
         public ResourceType UpperType()
@@ -48,11 +47,6 @@ namespace meldenex.industry
         public override bool HasCraftingRequirement(ResourceType type)
         {
             return type == UpperType() || type == LowerType();
-        }
-
-        public override long CraftingRequiredAmount(ResourceType type)
-        {
-            return HasCraftingRequirement(type) ? int.MaxValue : 0;
         }
 
         public override void AddResource(ResourceType type, long amount)
@@ -111,7 +105,6 @@ namespace meldenex.industry
         /// </summary>
         void LinkNeighbours()
         {
-            if (tile.area == null || tile.area.map == null) { return; }
             for (int i = 0; i < 6; i++)
             {
                 Tile t = tile.area.map.Neighboor(tile, (Direction)i);

@@ -18,7 +18,7 @@ namespace meldenex.industry
         public int friendliness;
         public int techBoost;
         public int xp;
-        public long engineers;
+        public long engineers { get { return storage.stored; } }
         public int tasksDone;
 
         public MetropolisTask task;
@@ -26,29 +26,17 @@ namespace meldenex.industry
         public bool upgrading;
         public DateTime upgradeEnd;
 
-        public Metropolis(Tile tile) : base(tile, EngineerResource(tile))
+        public Metropolis(Tile tile) : base(tile, tile.area.map.mapValues.techValues.resources[ResourceType.Engineer])
         {
             type = BuildingType.Metropolis;
             name = "City" + id;
             friendliness = 1;
             techBoost = 0;
             xp = 0;
-            engineers = 0;
             tasksDone = 0;
             upgrading = false;
             upgradeEnd = DateTime.Now;
             task = new MetropolisTask(this);
-        }
-
-        static Resource EngineerResource(Tile tile)
-        {
-            Resource resource;
-            if (tile.area != null && tile.area.map != null && tile.area.map.mapValues != null
-                && tile.area.map.mapValues.techValues.resources.TryGetValue(ResourceType.Engineer, out resource))
-            {
-                return resource;
-            }
-            return new Resource(ResourceType.Engineer, 50000, 1.15, 1, 0, -1);
         }
 
         /// <summary>
@@ -57,7 +45,6 @@ namespace meldenex.industry
         /// </summary>
         public void LoadTask(bool newTask)
         {
-            if (task == null) { task = new MetropolisTask(this); }
             if (newTask || task.resourceType == ResourceType.NULL) { task.NewRequest(); }
             task.Activate();
 
@@ -70,7 +57,6 @@ namespace meldenex.industry
         /// </summary>
         void LinkNeighbours()
         {
-            if (tile.area == null || tile.area.map == null) { return; }
             for (int i = 0; i < 6; i++)
             {
                 Tile t = tile.area.map.Neighboor(tile, (Direction)i);
@@ -85,7 +71,6 @@ namespace meldenex.industry
 
         public override void Produce()
         {
-            engineers = storage.stored;
             if (mode == BuildingMode.Off) { return; }
 
             produced += management.CalculateProduction(resource.baseProduction * level);
@@ -96,12 +81,7 @@ namespace meldenex.industry
             if (upgrading && DateTime.Now >= upgradeEnd) { EndUpgrade(); }
 
             base.TickUpdate();
-            engineers = storage.stored;
-
-            if (GameControl.game != null && GameControl.game.taskControl != null)
-            {
-                GameControl.game.taskControl.CheckTasks();
-            }
+            GameControl.game.taskControl.CheckTasks();
         }
 
         public override bool HasCraftingRequirement(ResourceType type)
@@ -163,17 +143,13 @@ namespace meldenex.industry
         public void IncreaseFriendliness()
         {
             friendliness++;
-            if (tile.area != null)
-            {
-                tile.area.FriendlinessChanged();
-                tile.area.UpdateBoost();
-            }
+            tile.area.FriendlinessChanged();
         }
 
         public void IncreaseTechBoost(int amount)
         {
             techBoost += amount;
-            if (tile.area != null) { tile.area.UpdateBoost(); }
+            tile.area.UpdateBoost();
         }
 
         //
@@ -213,7 +189,6 @@ namespace meldenex.industry
             if (data.TryGetValue(Fields.BuildingTaskDelivered, out tmp)) { task.delivered = Convert.ToInt64(tmp); }
             if (data.TryGetValue(Fields.BuildingTaskCash, out tmp)) { task.cashReward = Convert.ToDouble(tmp); }
             if (data.TryGetValue(Fields.BuildingTaskXP, out tmp)) { task.xpReward = Convert.ToInt32(tmp); }
-            engineers = storage.stored;
         }
     }
 }

@@ -12,7 +12,7 @@ namespace meldenex.tasks
         public string title;
         public string description;
 
-        public bool hasReward;
+        public bool hasReward { get { return rewards.Count > 0; } }
         public List<TaskEntry> rewards = new List<TaskEntry>();
 
         public bool active;
@@ -28,7 +28,6 @@ namespace meldenex.tasks
         public void AddReward(TaskRewardType rewardType, double amount)
         {
             rewards.Add(new TaskEntry(rewardType, amount));
-            hasReward = true;
         }
 
         public virtual void Activate()
@@ -47,7 +46,7 @@ namespace meldenex.tasks
 
             completed = true;
             Deactivate();
-            TaskControl.RaiseTaskUpdated(this);
+            GameControl.game.taskControl.OnTaskUpdated(this);
         }
     }
 }

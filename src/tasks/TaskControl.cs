@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using CodeStage.AntiCheat.ObscuredTypes;
-using meldenex.control;
 using meldenex.data;
 using meldenex.tasks.task;
 
@@ -77,19 +76,6 @@ namespace meldenex.tasks
         public void OnTaskUpdated(TaskBase task)
         {
             if (taskUpdated != null) { taskUpdated(task); }
-        }
-
-        /// <summary>
-        /// Raises taskUpdated of the game's TaskControl; false when there is no one to tell.
-        /// </summary>
-        public static bool RaiseTaskUpdated(TaskBase task)
-        {
-            if (GameControl.game == null || GameControl.game.taskControl == null || GameControl.game.taskControl.taskUpdated == null)
-            {
-                return false;
-            }
-            GameControl.game.taskControl.OnTaskUpdated(task);
-            return true;
         }
 
         void SaveIndex()

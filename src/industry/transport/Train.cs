@@ -28,8 +28,8 @@ namespace meldenex.industry.transport
         public List<TrainStation> route = new List<TrainStation>();
         public List<Tile> path;
         public int pathI = -1;
-        public bool stopped = true;
-        public bool hasPath;
+        public bool stopped { get { return pathI < 0; } }
+        public bool hasPath { get { return path != null; } }
         public List<Cargo> cargo = new List<Cargo>();
 
         // The route index of the station the train is at or left last; it heads for the next one.
@@ -68,12 +68,10 @@ namespace meldenex.industry.transport
                 return;
             }
             this.path = path;
-            hasPath = true;
         }
 
         public void StartTrip()
         {
-            stopped = false;
             station = null;
             pathI = 0;
             currenTile = path[0];
@@ -162,9 +160,7 @@ namespace meldenex.industry.transport
         void DropPath()
         {
             path = null;
-            hasPath = false;
             pathI = -1;
-            stopped = true;
         }
 
         //
@@ -243,7 +239,7 @@ namespace meldenex.industry.transport
 
         static Map MapOf(Tile tile)
         {
-            return tile.area != null && tile.area.map != null ? tile.area.map : GameControl.game.map;
+            return tile.area.map;
         }
 
         //
@@ -331,7 +327,6 @@ namespace meldenex.industry.transport
             data.Add(Fields.TrainPathI, pathI);
             data.Add(Fields.TrainRouteI, routeI);
             data.Add(Fields.TrainAtStation, station != null ? route.IndexOf(station) : -1);
-            data.Add(Fields.TrainStopped, stopped);
             return data;
         }
 
@@ -345,7 +340,6 @@ namespace meldenex.industry.transport
             if (data.TryGetValue(Fields.Name, out tmp)) { name = tmp.ToString(); }
             if (data.TryGetValue(Fields.Level, out tmp)) { level = Mathf.Max(1, Convert.ToInt32(tmp)); }
             if (data.TryGetValue(Fields.TrainPathI, out tmp)) { pathI = Convert.ToInt32(tmp); }
-            if (data.TryGetValue(Fields.TrainStopped, out tmp)) { stopped = Convert.ToBoolean(tmp); }
             if (route.Count > 0 && data.TryGetValue(Fields.TrainRouteI, out tmp)) { routeI = Convert.ToInt32(tmp) % route.Count; }
             if (data.TryGetValue(Fields.TrainAtStation, out tmp))
             {
@@ -355,12 +349,10 @@ namespace meldenex.industry.transport
             if (!hasPath || path.Count == 0)
             {
                 pathI = -1;
-                stopped = true;
             }
             else
             {
                 pathI = Mathf.Min(pathI, path.Count - 1);
-                if (pathI >= 0) { stopped = false; }
                 currenTile = path[Mathf.Max(0, pathI)];
             }
             UpdateValues();

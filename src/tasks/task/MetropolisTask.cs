@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using meldenex.assets.values;
-using meldenex.control;
 using meldenex.data;
 using meldenex.data.location;
 using meldenex.industry;
@@ -42,9 +41,9 @@ namespace meldenex.tasks.task
         /// </summary>
         public void NewRequest()
         {
-            MapValues values = Values();
+            MapValues values = metropolis.tile.area.map.mapValues;
             int n = metropolis.tasksDone;
-            int areaLevel = (metropolis.tile.area != null) ? Math.Max(1, metropolis.tile.area.level) : 1;
+            int areaLevel = Math.Max(1, metropolis.tile.area.level);
 
             resourceType = (n == 0) ? PickRaw(values) : PickAny(values);
 
@@ -63,41 +62,21 @@ namespace meldenex.tasks.task
         }
 
         /// <summary>
-        /// Takes what is still missing and completes the task when nothing is; returns the amount
-        /// taken.
+        /// Takes what is still missing and completes the task when nothing is.
         /// </summary>
-        public long Deliver(long amount)
+        public void Deliver(long amount)
         {
-            if (!active || amount <= 0) { return 0; }
+            if (!active || amount <= 0) { return; }
 
-            long taken = Math.Min(amount, Remaining());
-            delivered += taken;
-            if (metropolis.factoryResource != null && metropolis.factoryResource.ingredient1 != null)
-            {
-                metropolis.factoryResource.ingredient1.quantity = (int)Remaining();
-            }
+            delivered += Math.Min(amount, Remaining());
+            metropolis.factoryResource.ingredient1.quantity = (int)Remaining();
             if (Remaining() == 0) { Complete(); }
-            return taken;
         }
 
         public override void Complete()
         {
-            if (!active || completed) { return; }
-
-            completed = true;
-            active = false;
-            metropolis.tasksDone++;
-            if (!TaskControl.RaiseTaskUpdated(this))
-            {
-                metropolis.LoadTask(true);
-            }
-        }
-
-        MapValues Values()
-        {
-            Tile tile = metropolis.tile;
-            if (tile.area != null && tile.area.map != null) { return tile.area.map.mapValues; }
-            return GameControl.game.map.mapValues;
+            if (active && !completed) { metropolis.tasksDone++; }
+            base.Complete();
         }
 
         ResourceType PickRaw(MapValues values)
