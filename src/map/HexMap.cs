@@ -105,13 +105,7 @@ namespace meldenex.map
 
         public void ShowZeppelin()
         {
-            Vector3 at = Vector3.zero;
-            if (GameControl.game != null && GameControl.game.touchCamera != null)
-            {
-                Rect rect = GameControl.game.touchCamera.CameraRect;
-                at = new Vector3(rect.x + rect.width / 2, rect.y + rect.height / 2, 0f);
-            }
-            zeppelin.Show(at);
+            zeppelin.Show(GameControl.game.touchCamera.position);
         }
 
         public void AddTrain(Train train)

@@ -31,7 +31,7 @@ namespace meldenex.map
             this.tile = tile;
             position = Position(tile.coords);
             tile.tileUpdated += Refresh;
-            tile.buildingUpgraded += OnUpgrade;
+            tile.buildingUpgraded += Refresh;
             Refresh();
         }
 
@@ -52,15 +52,10 @@ namespace meldenex.map
             if (!Loading) effects++;
         }
 
-        void OnUpgrade()
-        {
-            Refresh();
-        }
-
         public void Release()
         {
             tile.tileUpdated -= Refresh;
-            tile.buildingUpgraded -= OnUpgrade;
+            tile.buildingUpgraded -= Refresh;
         }
     }
 }

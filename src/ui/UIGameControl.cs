@@ -60,8 +60,6 @@ namespace meldenex.ui
         public Button openSpaceMap;
         public Button openTechTree;
 
-        public int newTechCount;
-
         void Awake()
         {
             createBuilding.resourceSelected += OnResourceSelected;
@@ -140,12 +138,10 @@ namespace meldenex.ui
             controls.Clear();
         }
 
-        public void UpdateNewTech(IEnumerable<ResourceType> newMaterials)
+        public void UpdateNewTech(List<ResourceType> newMaterials)
         {
-            newTechCount = 0;
-            foreach (ResourceType type in newMaterials) newTechCount++;
-            newTech.text = newTechCount > 0 ? newTechCount.ToString() : string.Empty;
-            newTech.gameObject.SetActive(newTechCount > 0);
+            newTech.text = newMaterials.Count > 0 ? newMaterials.Count.ToString() : string.Empty;
+            newTech.gameObject.SetActive(newMaterials.Count > 0);
         }
 
         public void UpdateSpecialStore()

@@ -125,7 +125,6 @@ namespace meldenex.ui.components
         public void Setup(Train train)
         {
             this.train = train;
-            tile = train.currenTile;
             TickUpdate();
         }
 

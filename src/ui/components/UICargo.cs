@@ -15,11 +15,8 @@ namespace meldenex.ui.components
         public Image icon;
         public TextMeshProUGUI label;
 
-        public Cargo cargo;
-
         public void Setup(Cargo cargo)
         {
-            this.cargo = cargo;
             label.text = TypeUtil.GetTypeString(cargo.type.ToString()) + " " + Formater.FormatNumber(cargo.amount, true);
             if (GameControl.game != null)
                 icon.sprite = GameControl.game.values.resourceIcons.ResolveType(cargo.type);

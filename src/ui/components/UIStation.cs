@@ -19,8 +19,6 @@ namespace meldenex.ui.components
         public UITrainControl trainTemplate;
         public UICargo cargoTemplate;
 
-        public TrainStation station;
-
         List<UITrainControl> _trains;
         List<UICargo> _pool;
 
@@ -42,7 +40,6 @@ namespace meldenex.ui.components
         {
             Init();
             Clear();
-            this.station = station;
             title.text = station.name;
             for (int i = 0; i < station.trains.Count; i++)
             {
@@ -70,11 +67,10 @@ namespace meldenex.ui.components
             Init();
             for (int i = 0; i < _trains.Count; i++)
             {
-                if (_trains[i].train != null) _trains[i].Clear();
+                _trains[i].Clear();
                 Destroy(_trains[i].gameObject);
             }
             _trains.Clear();
-            station = null;
         }
 
         public UICargo GetCargo()

@@ -1,6 +1,5 @@
 using TMPro;
 using UnityEngine;
-using UnityEngine.UI;
 using meldenex.control;
 using meldenex.tasks;
 
@@ -11,7 +10,6 @@ namespace meldenex.ui.components
     /// </summary>
     public class UITaskReward : MonoBehaviour
     {
-        public Image icon;
         public TextMeshProUGUI amount;
 
         public TaskEntry entry;

@@ -14,8 +14,6 @@ namespace meldenex.ui.panels
         public TextMeshProUGUI message;
         public Button close;
 
-        public BoosterType booster;
-
         void Awake()
         {
             close.onClick.AddListener(CloseWindow);
@@ -23,7 +21,6 @@ namespace meldenex.ui.panels
 
         public void Open(BoosterType booster, string message)
         {
-            this.booster = booster;
             title.text = booster.ToString();
             this.message.text = message;
             OpenWindow();

@@ -17,8 +17,6 @@ namespace meldenex.ui.panels
         public UITaskReward reward;
         public Button close;
 
-        bool watching;
-
         void Awake()
         {
             close.onClick.AddListener(CloseWindow);
@@ -27,10 +25,10 @@ namespace meldenex.ui.panels
         public override void OpenWindow()
         {
             base.OpenWindow();
-            if (!watching && GameControl.game != null && GameControl.game.taskControl != null)
+            if (GameControl.game != null && GameControl.game.taskControl != null)
             {
+                GameControl.game.taskControl.taskUpdated -= OnTaskUpdated;
                 GameControl.game.taskControl.taskUpdated += OnTaskUpdated;
-                watching = true;
             }
             Refresh();
         }

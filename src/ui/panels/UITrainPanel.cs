@@ -109,9 +109,12 @@ namespace meldenex.ui.panels
 
         public void Close()
         {
+            GameControl game = GameControl.game;
             train = null;
             gameObject.SetActive(false);
-            GameControl.game.TileSelectMode();
+            game.touchCamera.tileSelected -= game.OnSelectTile;
+            game.TileSelectMode();
+            game.OnSelectTile(game.uiGame.controls.tile);
         }
     }
 }
