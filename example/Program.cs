@@ -20,7 +20,6 @@ namespace Example
 
         public static string Hud(GameControl game, int second)
         {
-            if (game.map == null) return "second " + second + ": loading";
             string task = game.taskControl.currentTask == null ? "none" : game.uiGame.tasks.description.text;
             return "second " + second + ": map " + game.map.mapArea + ", cash " + game.uiGame.cash.text + ", income " + game.uiGame.income.text + ", task: " + task;
         }

@@ -12,8 +12,6 @@ namespace meldenex.assets
     {
         public MapValues earthValues = MapValues.Earth();
         public MapValues marsValues = MapValues.Mars();
-        public MapValues mapValues;
-        public bool graphics;
 
         public ResourceIcons resourceIcons = new ResourceIcons();
         public GraphicAssets commonGraphicAssets = new GraphicAssets("Common");
@@ -30,8 +28,6 @@ namespace meldenex.assets
 
         public void SetValues(MapValues mapValues, bool graphics)
         {
-            this.mapValues = mapValues;
-            this.graphics = graphics;
         }
 
         /// <summary>

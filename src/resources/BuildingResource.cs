@@ -9,11 +9,5 @@ namespace meldenex.resources
     {
         public ResourceType type;
         public int id;
-
-        public BuildingResource(ResourceType type, int id)
-        {
-            this.type = type;
-            this.id = id;
-        }
     }
 }

@@ -64,14 +64,12 @@ namespace meldenex.serialize
                 data = Read(doc.RootElement) as Dictionary<string, object>;
             }
             GameControl game = GameControl.game;
-            if (game.gameData == null) game.gameData = new GameData();
-            if (game.maps == null) game.maps = new Dictionary<MapAreaType, Map>();
 
             object obj;
             if (data.TryGetValue(GameDataKey, out obj))
             {
                 game.gameData.Deserialize(obj as Dictionary<string, object>);
-                if (game.gameData.tvBoost) game.gameData.boostGoldMultiplier = 2;
+                game.gameData.boostGoldMultiplier = game.gameData.tvBoost ? 2 : 1;
             }
             if (data.TryGetValue(MapsKey, out obj))
             {
@@ -95,11 +93,8 @@ namespace meldenex.serialize
             if (value == null) writer.WriteNullValue();
             else if (value is string) writer.WriteStringValue((string)value);
             else if (value is bool) writer.WriteBooleanValue((bool)value);
-            else if (value is Enum || value is int || value is long || value is short || value is byte || value is uint) writer.WriteNumberValue(Convert.ToInt64(value));
-            else if (value is ObscuredInt) writer.WriteNumberValue((int)(ObscuredInt)value);
-            else if (value is ObscuredDouble) WriteDouble(writer, (ObscuredDouble)value);
-            else if (value is ObscuredFloat) WriteDouble(writer, (float)(ObscuredFloat)value);
-            else if (value is double || value is float || value is decimal) WriteDouble(writer, Convert.ToDouble(value));
+            else if (value is int || value is long) writer.WriteNumberValue(Convert.ToInt64(value));
+            else if (value is double) WriteDouble(writer, (double)value);
             else if (value is IDictionary)
             {
                 writer.WriteStartObject();

@@ -49,7 +49,6 @@ namespace meldenex.assets.values
     /// </summary>
     public class MapValues
     {
-        public MapAreaType mapArea;
         public TechValues techValues = new TechValues();
         public GraphicAssets graphicAssets;
 
@@ -62,28 +61,24 @@ namespace meldenex.assets.values
         /// <summary>
         /// Session cash per tech point at a reset: 2,500 cash at 1,000 gives 3 points.
         /// </summary>
-        public double TechGoldCost;
+        public double TechGoldCost = 1000;
         /// <summary>
         /// Cash paid for one gold purchase with tech points.
         /// </summary>
-        public double TechGoldValue;
+        public double TechGoldValue = 100000;
         /// <summary>
         /// Colonists credited to Mars per launched rocket.
         /// </summary>
-        public double SpecialCashPerRocket;
+        public double SpecialCashPerRocket = 50;
 
         public MapValues(MapAreaType mapArea)
         {
-            this.mapArea = mapArea;
             graphicAssets = new GraphicAssets(mapArea.ToString());
         }
 
         public static MapValues Earth()
         {
             MapValues v = new MapValues(MapAreaType.Earth);
-            v.TechGoldCost = 1000;
-            v.TechGoldValue = 100000;
-            v.SpecialCashPerRocket = 50;
             v.Common();
             v.Raw(ResourceType.Wood, 2500, 1.15, 5, 4, 5000);
             v.Raw(ResourceType.Coal, 6000, 1.15, 4, 10, 4000);
@@ -109,9 +104,6 @@ namespace meldenex.assets.values
         public static MapValues Mars()
         {
             MapValues v = new MapValues(MapAreaType.Mars);
-            v.TechGoldCost = 1000;
-            v.TechGoldValue = 100000;
-            v.SpecialCashPerRocket = 50;
             v.Common();
             v.Raw(ResourceType.Regolith, 5000, 1.15, 5, 20, 5000);
             v.Raw(ResourceType.Ice, 15000, 1.15, 4, 40, 4000);
@@ -128,7 +120,6 @@ namespace meldenex.assets.values
         void Common()
         {
             Add(new Resource(ResourceType.Engineer, 50000, 1.15, 1, 0, -1));
-            Add(new Resource(ResourceType.Passenger, 0, 1, 0, 0, -1));
         }
 
         void Raw(ResourceType type, double cost, double mult, int production, double value, long deposits)

@@ -15,9 +15,7 @@ namespace meldenex.control.platforms
     /// </summary>
     public class AndroidAdsControl
     {
-        static AndroidAdsControl _ads;
-
-        public static AndroidAdsControl ads => _ads ?? (_ads = new AndroidAdsControl());
+        public static readonly AndroidAdsControl ads = new AndroidAdsControl();
 
         public bool AdAvailable => Advertising.AdNetwork.IsReady();
 

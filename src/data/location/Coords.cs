@@ -21,10 +21,8 @@ namespace meldenex.data.location
         public static void Neighboor(ref int row, ref int col, Direction direction)
         {
             int[,] offsets = (row & 1) == 0 ? evenRow : oddRow;
-            int d = (int)direction;
-            int r = row;
-            row = r + offsets[d, 0];
-            col = col + offsets[d, 1];
+            row += offsets[(int)direction, 0];
+            col += offsets[(int)direction, 1];
         }
 
         public override string ToString()
