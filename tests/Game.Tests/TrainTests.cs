@@ -44,35 +44,64 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void EnabledStopLoadsUpToTheLimitAndUnloadsIntoTheFactory()
+        public void TrainTakesTheExtractorsStockToTheFactoryBesideItsOtherStation()
         {
-            Play.Start();
-            Freight();
-            Until(() => ex.storage.stored > train.weightLimit);
-            train.EnableStop(ex, factory);
-            Until(() => train.weight > 0);
-            Assert.Equal(train.weightLimit, train.weight);
-            Assert.Equal(factory, train.cargo.Single().target);
-            Until(() => train.weight == 0);
-            Assert.Equal(train.weightLimit, factory.factoryStorages[ex.resource.type].stored);
+            GameControl game = Play.Start();
+            TrainStation[] s = Line(3, -3, 3);
+            ExtractorBuilding coal = Raw(Play.Tile(3, -4), ResourceType.Coal), iron = Raw(game.map.Neighboor(s[0].tile, Direction.NorthWest), ResourceType.Iron);
+            factory = (FactoryBuilding)Build(Play.Tile(3, 2), BuildingType.Factory, ResourceType.Steel);
+            Tap(s[0].tile);
+            Ui.newTrain.onClick.Invoke();
+            train = Ui.train.train;
+            Ui.train.addStop.onClick.Invoke();
+            Tap(s[1].tile);
+            Play.Frames(3);
+            game.UpdateBuildingMode(coal, BuildingMode.Off);
+            game.UpdateBuildingMode(iron, BuildingMode.Off);
+            long c = coal.storage.stored, i = iron.storage.stored;
+            At(1);
+            At(0);
+            At(1);
+            Assert.True(c > 0 && i > 0);
+            Assert.Equal(c, factory.factoryStorages[ResourceType.Coal].stored);
+            Assert.Equal(i, factory.factoryStorages[ResourceType.Iron].stored);
         }
 
         [Fact]
-        public void StopsAreOnlyTheEnabledOnesAndEndWithTheirBuildings()
+        public void LoadsUpToTheLimitAndCarriesNoneOnceTheTargetIsGone()
         {
             GameControl game = Play.Start();
             Freight();
-            At(1);
-            At(0);
-            Assert.Equal(0, train.weight);
-            train.EnableStop(ex, factory);
+            ex.storage.StoreAmount(train.weightLimit * 2);
             Until(() => train.weight > 0);
+            Assert.Equal(train.weightLimit, train.weight);
+            Assert.Equal(factory, train.cargo.Single().target);
             game.OnSelectTile(factory.tile);
             game.DeleteBuilding();
             At(1);
             Assert.Empty(train.cargo);
             At(0);
             Assert.Equal(0, train.weight);
+        }
+
+        [Fact]
+        public void ChangeReplacesItsStopAndAStopAddedMidTripKeepsTheHeading()
+        {
+            Play.Start();
+            TrainStation[] s = Line(3, -3, 3);
+            for (int col = 2; col <= 4; col++) Build(Play.Tile(3, col), BuildingType.Tracks);
+            TrainStation c = (TrainStation)Build(Play.Tile(3, 5), BuildingType.Station);
+            NewTrain(s[0], s[1]);
+            Ui.train.VList.gameObject.GetComponentsInChildren<UITrainStop>()[1].changeStation.onClick.Invoke();
+            Tap(c.tile);
+            Assert.Equal(new[] { s[0], c }, train.route);
+            Until(() => train.station == null);
+            Ui.train.addStop.onClick.Invoke();
+            Tap(s[1].tile);
+            Assert.Equal(new[] { s[0], c, s[1] }, train.route);
+            Until(() => train.station != null);
+            Assert.Equal(c, train.station);
+            Until(() => train.station == s[1]);
         }
 
         [Fact]
@@ -152,7 +181,6 @@ namespace Game.Tests
         {
             GameControl game = Play.Start();
             Freight();
-            train.EnableStop(ex, factory);
             Until(() => train.weight > 0);
             game.OnSelectTile(train.route[0].tile);
             UITrainControl row = Ui.stationView.gameObject.GetComponentsInChildren<UITrainControl>().Single();
@@ -171,7 +199,6 @@ namespace Game.Tests
         {
             GameControl game = Play.Start();
             Freight();
-            train.EnableStop(ex, factory);
             Until(() => train.weight > 0);
             game.OnSelectTile(train.route[0].tile);
             Ui.newTrain.onClick.Invoke();
@@ -191,6 +218,12 @@ namespace Game.Tests
             factory = (FactoryBuilding)Build(Play.Tile(e.coords.row, e.coords.col + 6), BuildingType.Factory, Product(e).type);
             TrainStation[] s = Line(e.coords.row, e.coords.col + 1, 3);
             NewTrain(s[0], s[1]);
+        }
+
+        static ExtractorBuilding Raw(Tile tile, ResourceType type)
+        {
+            tile.BaseResource(type, -1);
+            return (ExtractorBuilding)Build(tile, BuildingType.Extractor);
         }
 
         static Resource Product(Tile raw)

@@ -56,6 +56,7 @@ namespace meldenex.industry.transport
         /// </summary>
         public void SetPath(List<Tile> path, List<TrainStation> route)
         {
+            TrainStation heading = station == null && currenTile != null && this.route.Count > 0 ? NextStation() : null;
             if (this.route.Count > 0 && (route.Count == 0 || this.route[0] != route[0])) { this.route[0].RemoveTrain(this); }
             if (route.Count > 0) { route[0].AddTrain(this); }
             this.route = route;
@@ -64,7 +65,7 @@ namespace meldenex.industry.transport
                 DropPath();
                 if (station == null && currenTile == null && route.Count > 0) { station = route[0]; }
                 if (station != null && !route.Contains(station)) { station = null; }
-                routeI = station != null ? route.IndexOf(station) : route.Count - 1;
+                routeI = station != null ? route.IndexOf(station) : route.Contains(heading) ? (route.IndexOf(heading) + route.Count - 1) % route.Count : route.Count - 1;
                 return;
             }
             this.path = path;
@@ -185,7 +186,9 @@ namespace meldenex.industry.transport
         }
 
         /// <summary>
-        /// Drops the stops whose extractor or target building is gone.
+        /// Drops the stops whose extractor or target building is gone, and enables one for each
+        /// extractor beside a station of the route and each building beside another station of
+        /// the route that takes its resource.
         /// </summary>
         public void UpdateStops()
         {
@@ -194,6 +197,21 @@ namespace meldenex.industry.transport
                 if (Exists(stopSources[i]) && Exists(stopTargets[i])) { continue; }
                 stopSources.RemoveAt(i);
                 stopTargets.RemoveAt(i);
+            }
+            for (int a = 0; a < route.Count; a++)
+            {
+                for (int d = 0; d < 6; d++)
+                {
+                    ExtractorBuilding source = BuildingAt(route[a].tile, d) as ExtractorBuilding;
+                    for (int b = 0; source != null && b < route.Count; b++)
+                    {
+                        for (int e = 0; route[b] != route[a] && e < 6; e++)
+                        {
+                            Building target = BuildingAt(route[b].tile, e);
+                            if (target != null && target != source && target.HasCraftingRequirement(source.resource.type)) { EnableStop(source, target); }
+                        }
+                    }
+                }
             }
         }
 

@@ -29,11 +29,13 @@ namespace meldenex.ui.panels
         public Train train;
 
         List<UITrainStop> _stops = new List<UITrainStop>();
+        // The stop whose Change was pressed: the station tapped next takes its place.
+        TrainStation _change;
 
         void Awake()
         {
             stopTemplate.gameObject.SetActive(false);
-            addStop.onClick.AddListener(() => GameControl.game.TrainStationSelectMode());
+            addStop.onClick.AddListener(() => { _change = null; GameControl.game.TrainStationSelectMode(); });
             done.onClick.AddListener(Close);
             upgrade.onClick.AddListener(() => { GameControl.game.UpdateTrain(train); TickUpdate(); });
             remove.onClick.AddListener(OnRemove);
@@ -42,6 +44,7 @@ namespace meldenex.ui.panels
         public void Setup(Train train)
         {
             this.train = train;
+            _change = null;
             gameObject.SetActive(true);
             Name.text = train.name;
             UpdateStops();
@@ -60,7 +63,9 @@ namespace meldenex.ui.panels
         {
             if (train == null || train.route.Contains(station)) return;
             List<TrainStation> route = new List<TrainStation>(train.route);
-            route.Add(station);
+            int i = route.IndexOf(_change);
+            if (i >= 0) { route[i] = station; } else { route.Add(station); }
+            _change = null;
             train.SetPath(null, route);
             UpdateStops();
         }
@@ -85,6 +90,7 @@ namespace meldenex.ui.panels
             switch (type)
             {
                 case TrainEventType.Change:
+                    _change = stop.station;
                     GameControl.game.TrainStationSelectMode();
                     break;
                 case TrainEventType.DeleteStation:
