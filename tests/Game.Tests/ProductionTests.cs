@@ -6,9 +6,11 @@ using meldenex.data;
 using meldenex.data.location;
 using meldenex.industry;
 using meldenex.industry.cards.effects;
+using meldenex.industry.buildings;
 using meldenex.industry.equipment;
 using meldenex.map;
 using meldenex.ui.components;
+using meldenex.ui.panels;
 using R = meldenex.data.ResourceType;
 using static meldenex.data.BuildingMode;
 
@@ -77,6 +79,7 @@ namespace Game.Tests
             long stored = wood.storage.stored;
             Play.Frames(2);
             Assert.Equal(stored, wood.storage.stored);
+            Assert.True(G.uiGame.controls.replenish.gameObject.activeSelf);
             G.gameData.cola = 4;
             G.uiGame.controls.replenish.onClick.Invoke();
             Assert.Contains("cola", G.uiGame.alert.label.text);
@@ -86,24 +89,29 @@ namespace Game.Tests
             Assert.Equal(0, G.gameData.cola);
             Play.Frames(1);
             Assert.Equal(WarningType.None, wood.warningType);
+            Assert.False(G.uiGame.controls.replenish.gameObject.activeSelf);
             Assert.True(wood.storage.stored > stored);
         }
 
         [Fact]
-        public void StoreFillsThenSellsSellSellsOffStops()
+        public void ModeButtonsStoreSellAndStopTheSelectedExtractor()
         {
             Play.Start();
-            ExtractorBuilding wood = Build(Free(R.Wood));
-            G.UpdateBuildingMode(wood, Sell);
+            Tile tile = Free(R.Wood);
+            Tap(tile);
+            ExtractorBuilding wood = Build(tile);
+            UIControls ui = G.uiGame.controls;
+            Assert.False(ui.craftingStorage1.gameObject.activeSelf);
+            ui.modeSell.onClick.Invoke();
             Play.Frames(1);
             Assert.Equal(0, wood.storage.stored);
             Assert.True(G.map.moneyPS > 0);
-            G.UpdateBuildingMode(wood, Store);
+            ui.modeStore.onClick.Invoke();
             Play.Frames(1);
             Assert.Equal(0, G.map.moneyPS);
             Play.Frames((int)(wood.storage.limit / wood.storage.stored) + 1);
             Assert.True(G.map.moneyPS > 0);
-            G.UpdateBuildingMode(wood, Off);
+            ui.modeOff.onClick.Invoke();
             Assert.True(G.hexMap.GetView(wood.tile).warning);
             long deposits = wood.tile.resource.deposits;
             Play.Frames(1);
@@ -125,7 +133,7 @@ namespace Game.Tests
             G.OnSelectTile(tile);
             Row(R.Steel).button.onClick.Invoke();
             FactoryBuilding steel = Assert.IsType<FactoryBuilding>(tile.building);
-            G.UpdateBuildingMode(steel, Sell);
+            G.uiGame.controls.modeSell.onClick.Invoke();
             Play.Frames(3);
             Assert.True(steel.management.lastMoneyPS > 0);
         }
@@ -145,11 +153,6 @@ namespace Game.Tests
             G.UpdateBuilding(wood);
             G.uiGame.controls.storage.onClick.Invoke();
             Assert.Equal((6, 3, cash), (wood.level, wood.storage.level, (double)map.cash));
-            FactoryBuilding steel = (FactoryBuilding)Build(Free(R.Coal), BuildingType.Factory, R.Steel);
-            G.UpdateCraftingStorage1(steel);
-            map.cash = 10;
-            G.UpdateCraftingStorage2(steel);
-            Assert.Equal(new[] { 3, 1 }, steel.factoryStorages.Values.Select(s => s.level));
             G.CreateMap(MapAreaType.Mars);
             G.ChangeMap(MapAreaType.Mars);
             G.SetBuyAmount(1);
@@ -159,6 +162,27 @@ namespace Game.Tests
             G.map.specialCash = 3;
             G.UpdateBuilding(regolith);
             Assert.Equal((2, 2.0), (regolith.level, (double)G.map.specialCash));
+        }
+
+        [Fact]
+        public void CraftingStorageButtonsRaiseAFactorysIngredientStorage()
+        {
+            Play.Start();
+            FactoryBuilding steel = (FactoryBuilding)Build(Free(R.Coal), BuildingType.Factory, R.Steel);
+            UIControls ui = G.uiGame.controls;
+            Storage first = steel.factoryStorages[R.Iron];
+            foreach (int amount in new[] { 1, 10 })
+            {
+                G.SetBuyAmount(amount);
+                double cash = G.map.cash, cost = first.updateCost;
+                int level = first.level;
+                ui.craftingStorage1.onClick.Invoke();
+                Assert.Equal((level + amount, cash - cost), (first.level, (double)G.map.cash));
+            }
+            G.map.cash = 10;
+            ui.craftingStorage2.onClick.Invoke();
+            Assert.Equal(1, steel.factoryStorages[R.Coal].level);
+            Assert.Equal(10, (double)G.map.cash);
         }
 
         [Fact]

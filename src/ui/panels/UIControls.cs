@@ -27,6 +27,11 @@ namespace meldenex.ui.panels
         public Button tracks;
         public Button upgrade;
         public Button storage;
+        public Button modeStore;
+        public Button modeSell;
+        public Button modeOff;
+        public Button craftingStorage1;
+        public Button craftingStorage2;
         public Button remove;
         public Button unlock;
         public Button boost;
@@ -48,6 +53,11 @@ namespace meldenex.ui.panels
             tracks.onClick.AddListener(() => Build(BuildingType.Tracks));
             upgrade.onClick.AddListener(() => { if (Selected() != null) GameControl.game.UpdateBuilding(Selected()); });
             storage.onClick.AddListener(() => { if (Selected() is ExtractorBuilding) GameControl.game.UpdateStorage(Selected() as ExtractorBuilding); });
+            modeStore.onClick.AddListener(() => Mode(BuildingMode.Store));
+            modeSell.onClick.AddListener(() => Mode(BuildingMode.Sell));
+            modeOff.onClick.AddListener(() => Mode(BuildingMode.Off));
+            craftingStorage1.onClick.AddListener(() => { if (Selected() is FactoryBuilding) GameControl.game.UpdateCraftingStorage1(Selected() as FactoryBuilding); });
+            craftingStorage2.onClick.AddListener(() => { if (Selected() is FactoryBuilding) GameControl.game.UpdateCraftingStorage2(Selected() as FactoryBuilding); });
             remove.onClick.AddListener(() => { if (Selected() != null) GameControl.game.ConfirmDeleteBuilding(); });
             unlock.onClick.AddListener(() => { if (Selected() is UnlockBuilding) GameControl.game.UnlockArea(Selected() as UnlockBuilding); });
             boost.onClick.AddListener(() => { if (Selected() is Metropolis) GameControl.game.BoostMetropolis(Selected() as Metropolis); });
@@ -75,6 +85,11 @@ namespace meldenex.ui.panels
         Building Selected()
         {
             return tile != null && tile.hasBuilding ? tile.building : null;
+        }
+
+        void Mode(BuildingMode mode)
+        {
+            if (Selected() is ExtractorBuilding) GameControl.game.UpdateBuildingMode(Selected() as ExtractorBuilding, mode);
         }
 
         void Build(BuildingType type)
@@ -116,13 +131,17 @@ namespace meldenex.ui.panels
             tracks.gameObject.SetActive(free);
             upgrade.gameObject.SetActive(producer);
             storage.gameObject.SetActive(producer);
+            modeStore.gameObject.SetActive(producer);
+            modeSell.gameObject.SetActive(producer);
+            modeOff.gameObject.SetActive(producer);
+            craftingStorage1.gameObject.SetActive(selected != null && selected.type == BuildingType.Factory);
+            craftingStorage2.gameObject.SetActive(selected != null && selected.type == BuildingType.Factory);
             remove.gameObject.SetActive(selected != null && selected.type != BuildingType.Metropolis && selected.type != BuildingType.Unlock);
             rename.gameObject.SetActive(selected != null && selected.type != BuildingType.Unlock);
             unlock.gameObject.SetActive(selected is UnlockBuilding);
             boost.gameObject.SetActive(selected is Metropolis);
             newTrain.gameObject.SetActive(selected is TrainStation);
             launch.gameObject.SetActive(selected is LaunchPad);
-            replenish.gameObject.SetActive(tile.resource != null && tile.resource.depleted);
             stationView.gameObject.SetActive(selected is TrainStation);
             if (selected is TrainStation) stationView.Setup(selected as TrainStation);
             TickUpdate();
@@ -131,6 +150,7 @@ namespace meldenex.ui.panels
         public void TickUpdate()
         {
             if (tile == null) return;
+            replenish.gameObject.SetActive(tile.resource != null && tile.resource.depleted);
             Building selected = Selected();
             if (selected == null)
             {
