@@ -35,7 +35,7 @@ namespace Example
             foreach (Component popup in new Component[] { ui.techReward, ui.dailyReward, ui.options, ui.zeppelinReward,
                 ui.cityReward, ui.timeTravel, ui.changeResourceHelp, ui.store, ui.succesfulPurchase, ui.changeResource,
                 ui.massDelete, ui.techLevelUp, ui.techTree, ui.createBuilding, ui.buildingList, ui.resume, ui.deleteConfirm,
-                ui.alert, ui.tasks, ui.controls, ui.taskOverlays.ZeppelinCrate, ui.reward, ui.spaceMap, ui.resetPanel })
+                ui.alert, ui.tasks, ui.controls, ui.taskOverlays.ZeppelinCrate, ui.taskOverlays.Tutorial, ui.massDelete.deleteConfirm, ui.reward, ui.spaceMap, ui.resetPanel })
             {
                 popup.gameObject.SetActive(false);
             }

@@ -126,6 +126,7 @@ namespace meldenex.control {
             // it back with Convert.ToInt64.
             objs[Fields.StartTimeStamp] = startTimeStamp.Ticks.ToString();
             objs[Fields.Crystals] = (int) crystals;
+            objs[Fields.Cola] = cola;
 
             objs[Fields.BoostTime] = (double) boostTVTime;
             objs[Fields.BoostMultiplier] = (int) boostMultiplier;
@@ -181,6 +182,10 @@ namespace meldenex.control {
 
             if (data.TryGetValue(Fields.Crystals, out obj)) {
                 crystals = System.Convert.ToInt32(obj);
+            }
+
+            if (data.TryGetValue(Fields.Cola, out obj)) {
+                cola = System.Convert.ToInt32(obj);
             }
 
             if (data.TryGetValue(Fields.BoostTime, out obj)) {

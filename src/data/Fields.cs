@@ -13,6 +13,7 @@ namespace meldenex.data
         public const string CashSession = "cashSession";
         public const string CashSpecial = "cashSpecial";
         public const string Col = "col";
+        public const string Cola = "cola";
         public const string Crystals = "crystals";
         public const string Earth = "earth";
         public const string Extractors = "extractors";

@@ -66,8 +66,6 @@ namespace meldenex.ui
             openControl.onClick.AddListener(OpenCreate);
             openSpaceMap.onClick.AddListener(() => spaceMap.Open());
             openTechTree.onClick.AddListener(() => techTree.Open());
-            if (deleteConfirm.close != null)
-                deleteConfirm.close.onClick.AddListener(() => GameControl.game.CloseWindow(deleteConfirm));
         }
 
         public void OpenCreate()
@@ -93,14 +91,8 @@ namespace meldenex.ui
             Tile tile = GameControl.game.currentTile;
             if (tile == null || !tile.hasBuilding) return;
             deleteConfirm.title.text = "Delete " + tile.building.name + "?";
-            deleteConfirm.confirmed = OnDeleteConfirmed;
+            deleteConfirm.confirmed = GameControl.game.DeleteBuilding;
             deleteConfirm.OpenWindow();
-        }
-
-        void OnDeleteConfirmed()
-        {
-            GameControl.game.CloseWindow(deleteConfirm);
-            GameControl.game.DeleteBuilding();
         }
 
         public void PlayResumed(double seconds, double earnedCash)

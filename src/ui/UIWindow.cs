@@ -22,5 +22,12 @@ namespace meldenex.ui
             if (GameControl.game != null)
                 GameControl.game.CloseWindow(this);
         }
+
+        // A window hidden any other way (ActivateBooster hides the store, UIConfirm only hides
+        // itself) leaves the open-window list too.
+        void OnDisable()
+        {
+            if (GameControl.game != null) GameControl.game.CloseWindow(this);
+        }
     }
 }

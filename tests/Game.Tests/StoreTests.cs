@@ -39,7 +39,7 @@ namespace Game.Tests
             ui.store.crystals24.onClick.Invoke();
             Assert.Equal(new[] { "timecrystals24" }, StoreService.requested);
             game.gameData.crystals = 5;
-            ui.store.productionBoost.onClick.Invoke();
+            game.BuyBooster(BoosterType.ProductionBoost);
             Assert.Equal(5, (int)game.gameData.crystals);
         }
 
@@ -125,6 +125,31 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void DayEightColaIsKeptAtTheNextStartAndPaysAReplenish()
+        {
+            DateTime day = new DateTime(2030, 1, 10);
+            GameServer.today = () => day;
+            string folder = Play.NewFolder();
+            GameControl game = Play.Start(folder);
+            for (int i = 0; i < 8; i++, day = day.AddDays(1))
+            {
+                game = Play.Start(folder);
+                game.map.lastTimeStamp = DateTime.Now.AddSeconds(-6);
+                game.uiGame.dailyReward.Collect.onClick.Invoke();
+            }
+            GameServer.today = () => DateTime.Today;
+            Assert.Equal(10, game.gameData.cola);
+            game = Play.Start(folder);
+            Assert.Equal(10, game.gameData.cola);
+            Tile tile = game.map.idTiles.Values.First(t => t.hasAccess && t.resource.deposits > 0);
+            tile.DepleteResource((int)tile.resource.deposits);
+            game.OnSelectTile(tile);
+            game.uiGame.controls.replenish.onClick.Invoke();
+            Assert.Equal(5, game.gameData.cola);
+            Assert.True(tile.resource.deposits > 0);
+        }
+
+        [Fact]
         public void ZeppelinDropsACrateOfCash()
         {
             GameControl game = Play.Start();
@@ -196,17 +221,30 @@ namespace Game.Tests
             GameControl game = Play.Start();
             PlatformServices.Device.minimizeRequested = false;
             game.uiGame.tasks.CloseWindow();
+            game.OnSelectTile(game.map.idTiles.Values.First(t => t.hasAccess && !t.hasBuilding));
+            game.Create(BuildingType.Tracks);
             game.uiGame.store.Open();
-            game.ActivateBooster(BoosterType.TimeCrystal);
-            game.uiGame.options.Open();
-            game.uiGame.ShowAlert("hello");
+            game.uiGame.controls.remove.onClick.Invoke();
+            Assert.True(game.uiGame.deleteConfirm.gameObject.activeSelf);
             Escape();
-            Assert.False(game.uiGame.alert.gameObject.activeSelf);
-            Assert.True(game.uiGame.options.gameObject.activeSelf);
+            Assert.False(game.uiGame.deleteConfirm.gameObject.activeSelf);
+            Assert.True(game.uiGame.store.gameObject.activeSelf);
             Escape();
+            Assert.False(game.uiGame.store.gameObject.activeSelf);
             Assert.False(PlatformServices.Device.minimizeRequested);
             Escape();
             Assert.True(PlatformServices.Device.minimizeRequested);
+        }
+
+        [Fact]
+        public void TvBoostButtonOpensTheStoreAsAWindow()
+        {
+            GameControl game = Play.Start();
+            game.uiGame.tasks.CloseWindow();
+            game.uiGame.tvBoost.OpenTV.onClick.Invoke();
+            Assert.True(game.uiGame.store.gameObject.activeSelf);
+            Escape();
+            Assert.False(game.uiGame.store.gameObject.activeSelf);
         }
 
         static void Escape()

@@ -23,6 +23,7 @@ namespace meldenex.ui.components
 
         void OnTV()
         {
+            GameControl.game.uiGame.store.Open();
         }
 
         public void TickUpdate()

@@ -18,7 +18,6 @@ namespace meldenex.ui.panels
         public Button double24;
         public Button resetKeep;
         public Button instaUpgrade;
-        public Button productionBoost;
         public Button changeTile;
         public Button coins1;
         public Button coins2;
@@ -37,18 +36,11 @@ namespace meldenex.ui.panels
             Bind(double24, BoosterType.DoubleProduction24);
             Bind(resetKeep, BoosterType.ResetKeep);
             Bind(instaUpgrade, BoosterType.InstaUpgrade);
-            Bind(productionBoost, BoosterType.ProductionBoost);
             Bind(changeTile, BoosterType.ChangeTile);
             Bind(coins1, BoosterType.Coins1);
             Bind(coins2, BoosterType.Coins2);
             Bind(coins3, BoosterType.Coins3);
             close.onClick.AddListener(CloseWindow);
-        }
-
-        // ActivateBooster hides the store directly; this takes it off the open-window list too.
-        void OnDisable()
-        {
-            if (GameControl.game != null) GameControl.game.CloseWindow(this);
         }
 
         void Bind(Button button, BoosterType booster)
