@@ -28,11 +28,7 @@ namespace Game.Tests
         {
             Play.Start();
             TrainStation[] s = Line(3, -3, 3);
-            Tap(s[0].tile);
-            Ui.newTrain.onClick.Invoke();
-            train = Ui.train.train;
-            Ui.train.addStop.onClick.Invoke();
-            Tap(s[1].tile);
+            TapNewTrain(s[0], s[1]);
             Assert.Equal(s, train.route);
             Assert.True(train.hasPath);
             foreach (int col in new[] { -2, -1, 0, 1, 0, -1, -2, -3 })
@@ -50,11 +46,7 @@ namespace Game.Tests
             TrainStation[] s = Line(3, -3, 3);
             ExtractorBuilding coal = Raw(Play.Tile(3, -4), ResourceType.Coal), iron = Raw(game.map.Neighboor(s[0].tile, Direction.NorthWest), ResourceType.Iron);
             factory = (FactoryBuilding)Build(Play.Tile(3, 2), BuildingType.Factory, ResourceType.Steel);
-            Tap(s[0].tile);
-            Ui.newTrain.onClick.Invoke();
-            train = Ui.train.train;
-            Ui.train.addStop.onClick.Invoke();
-            Tap(s[1].tile);
+            TapNewTrain(s[0], s[1]);
             Play.Frames(3);
             game.UpdateBuildingMode(coal, BuildingMode.Off);
             game.UpdateBuildingMode(iron, BuildingMode.Off);
@@ -253,6 +245,16 @@ namespace Game.Tests
             Ui.newTrain.onClick.Invoke();
             train = Ui.train.train;
             Ui.train.SelectTrainStation(b);
+        }
+
+        // The same by taps: the station, its new-train button, the panel's add-stop button, the other station.
+        void TapNewTrain(TrainStation a, TrainStation b)
+        {
+            Tap(a.tile);
+            Ui.newTrain.onClick.Invoke();
+            train = Ui.train.train;
+            Ui.train.addStop.onClick.Invoke();
+            Tap(b.tile);
         }
 
         void At(int station)

@@ -203,14 +203,19 @@ namespace meldenex.industry.transport
                 for (int d = 0; d < 6; d++)
                 {
                     ExtractorBuilding source = BuildingAt(route[a].tile, d) as ExtractorBuilding;
-                    for (int b = 0; source != null && b < route.Count; b++)
-                    {
-                        for (int e = 0; route[b] != route[a] && e < 6; e++)
-                        {
-                            Building target = BuildingAt(route[b].tile, e);
-                            if (target != null && target != source && target.HasCraftingRequirement(source.resource.type)) { EnableStop(source, target); }
-                        }
-                    }
+                    if (source != null) { EnableStopsFrom(source, route[a]); }
+                }
+            }
+        }
+
+        void EnableStopsFrom(ExtractorBuilding source, TrainStation from)
+        {
+            for (int b = 0; b < route.Count; b++)
+            {
+                for (int e = 0; route[b] != from && e < 6; e++)
+                {
+                    Building target = BuildingAt(route[b].tile, e);
+                    if (target != null && target != source && target.HasCraftingRequirement(source.resource.type)) { EnableStop(source, target); }
                 }
             }
         }

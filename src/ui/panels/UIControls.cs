@@ -126,6 +126,7 @@ namespace meldenex.ui.panels
             Building selected = Selected();
             bool free = selected == null && tile.hasAccess;
             bool producer = selected is ExtractorBuilding && !(selected is Metropolis);
+            bool factory = selected != null && selected.type == BuildingType.Factory;
             create.gameObject.SetActive(free);
             station.gameObject.SetActive(free);
             tracks.gameObject.SetActive(free);
@@ -134,8 +135,8 @@ namespace meldenex.ui.panels
             modeStore.gameObject.SetActive(producer);
             modeSell.gameObject.SetActive(producer);
             modeOff.gameObject.SetActive(producer);
-            craftingStorage1.gameObject.SetActive(selected != null && selected.type == BuildingType.Factory);
-            craftingStorage2.gameObject.SetActive(selected != null && selected.type == BuildingType.Factory);
+            craftingStorage1.gameObject.SetActive(factory);
+            craftingStorage2.gameObject.SetActive(factory);
             remove.gameObject.SetActive(selected != null && selected.type != BuildingType.Metropolis && selected.type != BuildingType.Unlock);
             rename.gameObject.SetActive(selected != null && selected.type != BuildingType.Unlock);
             unlock.gameObject.SetActive(selected is UnlockBuilding);
