@@ -1,9 +1,10 @@
-// The scene file's part that the engine stand-in cannot guess: list templates, the daily-reward slots, popups closed.
+// The scene file's part that the engine stand-in cannot guess: list templates, the daily-reward slots, the help's pages hidden, popups closed.
 using System.Collections.Generic;
 using UnityEngine;
 using meldenex.control;
 using meldenex.ui;
 using meldenex.ui.components;
+using meldenex.ui.panels;
 
 namespace Example
 {
@@ -32,7 +33,11 @@ namespace Example
             for (int i = 1; i < 8; i++) ui.dailyReward.rewards.Add(new GameObject("Slot" + i).AddComponent<UIDailyRewardSlot>());
             foreach (UIDailyRewardSlot slot in ui.dailyReward.rewards) slot.transform.SetParent(slots, false);
 
-            foreach (Component popup in new Component[] { ui.techReward, ui.dailyReward, ui.options, ui.zeppelinReward,
+            UIHelp help = ui.help;
+            foreach (GameObject page in new[] { help.PageHowToPlay, help.PageHints, help.PageMainScreen, help.PageCreate, help.PageExtractor,
+                help.PageFactory, help.PageTransportation, help.PageCities, help.PageFabricator, help.PageProgress }) page.SetActive(false);
+
+            foreach (Component popup in new Component[] { ui.techReward, ui.dailyReward, ui.options, ui.help, ui.zeppelinReward,
                 ui.cityReward, ui.timeTravel, ui.changeResourceHelp, ui.store, ui.succesfulPurchase, ui.changeResource,
                 ui.massDelete, ui.techLevelUp, ui.techTree, ui.createBuilding, ui.buildingList, ui.resume, ui.deleteConfirm,
                 ui.alert, ui.tasks, ui.controls, ui.taskOverlays.ZeppelinCrate, ui.taskOverlays.Tutorial, ui.massDelete.deleteConfirm, ui.reward, ui.spaceMap, ui.resetPanel })

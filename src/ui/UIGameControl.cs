@@ -27,6 +27,7 @@ namespace meldenex.ui
         public UIDailyReward dailyReward;
         public UIBuyAmount buyAmount;
         public UIOptions options;
+        public UIHelp help;
         public UITasks tasks;
         public UITaskOverlays taskOverlays;
         public UIAlert zeppelinReward;

@@ -203,11 +203,15 @@ namespace Game.Tests
         [Fact]
         public void HelpShowsOnePageAndOpenToggles()
         {
-            Play.Start();
-            UIHelp help = new GameObject("Help").AddComponent<UIHelp>();
-            help.CloseWindow();
+            GameControl game = Play.Start();
+            UIHelp help = game.uiGame.help;
+            game.uiGame.tasks.CloseWindow();
             help.Open(HelpType.Cities);
             Assert.True(help.gameObject.activeSelf && help.PageCities.activeSelf);
+            Assert.False(help.PageHints.activeSelf || help.PageHowToPlay.activeSelf);
+            Escape();
+            Assert.False(help.gameObject.activeSelf);
+            help.Open(HelpType.Cities);
             help.Hints.isOn = true;
             Assert.True(help.PageHints.activeSelf);
             Assert.False(help.PageCities.activeSelf || help.PageHowToPlay.activeSelf);
