@@ -77,6 +77,26 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void OnceTheCityAsksForSomethingElseTheStopIsDroppedAndTheExtractorKeepsItsStock()
+        {
+            Play.Start();
+            Metropolis city = (Metropolis)Play.Tile(0, 0).building;
+            ResourceType asked = city.task.resourceType;
+            ex = Raw(Play.Tile(0, -5), asked);
+            TrainStation[] s = Line(0, -4, 2);
+            TapNewTrain(s[0], s[1]);
+            Until(() => city.tasksDone == 1);
+            At(0);
+            long stored = ex.storage.stored;
+            Until(() => train.station == null);
+            Assert.DoesNotContain(train.cargo, c => c.type == asked);
+            At(1);
+            At(0);
+            Assert.True(ex.storage.stored > stored);
+            Assert.Equal("", train.Serialize()[Fields.Stops]);
+        }
+
+        [Fact]
         public void ChangeReplacesItsStopAndAStopAddedMidTripKeepsTheHeading()
         {
             Play.Start();

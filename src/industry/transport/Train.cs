@@ -194,7 +194,7 @@ namespace meldenex.industry.transport
         {
             for (int i = stopSources.Count - 1; i >= 0; i--)
             {
-                if (Exists(stopSources[i]) && Exists(stopTargets[i])) { continue; }
+                if (Exists(stopSources[i]) && Exists(stopTargets[i]) && stopTargets[i].HasCraftingRequirement(stopSources[i].resource.type)) { continue; }
                 stopSources.RemoveAt(i);
                 stopTargets.RemoveAt(i);
             }
