@@ -241,9 +241,12 @@ namespace meldenex.control
                     }
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception e)
             {
-                NewGame();
+                gameSparks.LogError(e.Message, e.StackTrace);
+                Debug.LogError(e.Message);
+                // A failed load starts no new game over a local or remote save.
+                if (!SaveLoadManager.hasSaved && !gameSparks.hasMapData) NewGame();
             }
         }
 
@@ -1445,13 +1448,13 @@ namespace meldenex.control
 
         public void UpdateBuilding(Building building)
         {
-            // On Mars an upgrade also costs colonists equal to the buy amount, and both checks
+            // On Mars an upgrade also costs one colonist per level bought, and both checks
             // must pass before anything is charged.
             bool hasCash = map.cash >= building.updateCost;
             switch (map.mapArea)
             {
                 case MapAreaType.Mars:
-                    hasCash = hasCash && buyAmount <= map.specialCash;
+                    hasCash = hasCash && GetBuyAmount(building.level) <= map.specialCash;
                     break;
             }
 
@@ -1461,7 +1464,7 @@ namespace meldenex.control
                 switch (map.mapArea)
                 {
                     case MapAreaType.Mars:
-                        map.specialCash -= buyAmount;
+                        map.specialCash -= GetBuyAmount(building.level);
                         break;
                 }
                 building.IncreaseLevel(GetBuyAmount(building.level));

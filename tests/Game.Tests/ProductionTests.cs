@@ -162,6 +162,11 @@ namespace Game.Tests
             G.map.specialCash = 3;
             G.UpdateBuilding(regolith);
             Assert.Equal((2, 2.0), (regolith.level, (double)G.map.specialCash));
+            G.SetBuyAmount(-1);
+            G.UpdateBuilding(regolith);
+            Assert.Equal((4, 0.0), (regolith.level, (double)G.map.specialCash));
+            G.UpdateBuilding(regolith);
+            Assert.Equal(4, regolith.level);
         }
 
         [Fact]

@@ -70,6 +70,7 @@ namespace Game.Tests
             Play.Frames(10);
             game.OnSelectTile(raw);
             game.UpdateBuilding(extractor);
+            game.gameData.AddDrill(raw.resource.type);
             Save(game);
             string saved = Summary(game);
             Assert.Contains("task 2 CityRequest", saved);
@@ -79,6 +80,12 @@ namespace Game.Tests
             GameControl again = Play.Start(folder, 1);
             Assert.NotSame(game.map, again.map);
             Assert.Equal(saved, Summary(again));
+            Assert.Equal(1, again.gameData.GetDrills(raw.resource.type));
+
+            string save = PlayerPrefs.GetString("saveData");
+            PlayerPrefs.SetString("saveData", save.Substring(0, save.Length / 2));
+            Play.Start(folder, 1);
+            Assert.Equal(save.Substring(0, save.Length / 2), PlayerPrefs.GetString("saveData"));
         }
 
         [Fact]
