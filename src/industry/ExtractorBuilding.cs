@@ -128,7 +128,9 @@ namespace meldenex.industry
 						}
 						else
 						{
+							long overflow = storage.unlimited ? 0 : storage.stored + produced - storage.limit;
 							storage.StoreAmount(produced);
+							if (overflow > 0) { management.SellProduct(overflow); }
 						}
 						break;
 					case BuildingMode.Sell:
@@ -183,18 +185,18 @@ namespace meldenex.industry
 				case BuildingType.Metropolis:
 					Metropolis destination = target as Metropolis;
 					// A metropolis is sent at most the quantity of its first ingredient.
-					sendAmount = (long)Mathf.Min(storage.stored, destination.factoryResource.ingredient1.quantity);
+					sendAmount = Math.Min(storage.stored, destination.factoryResource.ingredient1.quantity);
 					break;
 				case BuildingType.Fabricator:
                     Fabricator f = (target as Fabricator);
                     if (type == BuildingType.Metropolis)
                     {
                         Metropolis metro = (this as Metropolis);
-                        sendAmount = (long)Mathf.Min((int)metro.engineers, f.CraftingRequiredAmount(ResourceType.Engineer));
+                        sendAmount = Math.Min((int)metro.engineers, f.CraftingRequiredAmount(ResourceType.Engineer));
                     }
                     else
                     {
-                        sendAmount = (long)Mathf.Min(storage.stored, f.CraftingRequiredAmount(resource.type));
+                        sendAmount = Math.Min(storage.stored, f.CraftingRequiredAmount(resource.type));
                     }
 
 					break;
@@ -209,7 +211,7 @@ namespace meldenex.industry
 
                     // Up to 1.5 times the required amount is sent, for example 15 for a
                     // requirement of 10.
-                    sendAmount = (long)Mathf.Min(storage.stored, target.CraftingRequiredAmount(resource.type) * 1.5f); //To prevent end next to smallest amount repeatedly
+                    sendAmount = Math.Min(storage.stored, (long)(target.CraftingRequiredAmount(resource.type) * 1.5f)); //To prevent end next to smallest amount repeatedly
                     long realSendAmount = productStorage.stored + sendAmount;
 
                     // The amount is cut so the target storage reaches its limit exactly.

@@ -136,6 +136,12 @@ namespace Game.Tests
             G.uiGame.controls.modeSell.onClick.Invoke();
             Play.Frames(3);
             Assert.True(steel.management.lastMoneyPS > 0);
+            ExtractorBuilding coal = (ExtractorBuilding)near[0].building;
+            G.UpdateBuildingMode(coal, Off);
+            steel.factoryStorages[R.Coal].SetLevel(40);
+            coal.storage.stored = 16777219;
+            Play.Frames(1);
+            Assert.Equal(0, coal.storage.stored);
         }
 
         [Fact]

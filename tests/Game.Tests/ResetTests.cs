@@ -98,6 +98,11 @@ namespace Game.Tests
             ui.controls.launch.onClick.Invoke();
             Assert.Equal(1, pad.rockets);
             Assert.Equal(150, (double)game.maps[MapAreaType.Mars].specialCash);
+            game.OnSelectTile(pad.tile);
+            game.DeleteBuilding();
+            Factory(pad, Direction.West).storage.StoreAmount(1);
+            Play.Frames(1);
+            Assert.Equal(1, Factory(pad, Direction.West).storage.stored);
         }
 
         [Fact]
