@@ -233,6 +233,7 @@ namespace meldenex.control {
             // Derived from the restored time, not saved, so any positive remaining boost counts as
             // active after loading.
             tvBoost = boostTVTime > 0;
+            boostGoldMultiplier = tvBoost ? 2 : 1;
         }
     }
 }

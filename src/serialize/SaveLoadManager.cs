@@ -69,7 +69,6 @@ namespace meldenex.serialize
             if (data.TryGetValue(GameDataKey, out obj))
             {
                 game.gameData.Deserialize(obj as Dictionary<string, object>);
-                game.gameData.boostGoldMultiplier = game.gameData.tvBoost ? 2 : 1;
             }
             if (data.TryGetValue(MapsKey, out obj))
             {
