@@ -11,6 +11,7 @@ using meldenex.industry;
 using meldenex.ui;
 using meldenex.ui.components;
 using meldenex.ui.panels;
+using meldenex.ui.overlays;
 
 namespace Game.Tests
 {
@@ -164,6 +165,8 @@ namespace Game.Tests
             Assert.Equal(s + s * 0.08f, (double)game.map.cashSession);
             Assert.Equal(Formater.FormatNumber(s * 0.08f, true), game.uiGame.zeppelinReward.label.text);
             Assert.True(game.uiGame.zeppelinReward.gameObject.activeSelf);
+            game.uiGame.taskOverlays.Show(TaskOverlayType.Crate);
+            Assert.True(game.uiGame.taskOverlays.ZeppelinCrate.gameObject.activeSelf);
         }
 
         [Fact]

@@ -22,8 +22,8 @@ namespace meldenex.ui.overlays
             }
             switch (type)
             {
-                // Crate selects nothing, so after this call no overlay is visible.
                 case TaskOverlayType.Crate:
+                    current = ZeppelinCrate.gameObject;
                     break;
                 case TaskOverlayType.Tutorial:
                     current = Tutorial.gameObject;

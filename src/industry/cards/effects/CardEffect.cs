@@ -31,10 +31,7 @@ namespace meldenex.industry.cards.effects
 	{
         public float productionBoost;
 
-        /// <summary>
-        /// It is registered under the SellPrice effect type.
-        /// </summary>
-        public Production(float productionBoost) : base(CardEffectType.SellPrice)
+        public Production(float productionBoost) : base(CardEffectType.Production)
 		{
             this.productionBoost = productionBoost;
         }

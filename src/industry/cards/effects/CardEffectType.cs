@@ -1,4 +1,4 @@
 namespace meldenex.industry.cards.effects
 {
-    public enum CardEffectType { SellPrice, Deposits, Storage }
+    public enum CardEffectType { Production, SellPrice, Deposits, Storage }
 }
