@@ -394,7 +394,11 @@ namespace meldenex.control
 
             uiGame.techReward.Open(Formater.FormatNumber(techGainedFromCash));
 
+            // While the other planet's map is kept, the id counters go on from where they were, so
+            // the two maps never hand out the same id.
+            int tileIds = Tile.IDCOUNT, trainIds = Train.IDCOUNT, buildingIds = Building.IDCOUNT, areaIds = Area.IDCOUNT;
             Clear();
+            if (maps.Count > 1) { Tile.IDCOUNT = tileIds; Train.IDCOUNT = trainIds; Building.IDCOUNT = buildingIds; Area.IDCOUNT = areaIds; }
 
             // Setting the slot to null makes CreateMap build a fresh map in place of the old one.
             maps[gameData.mapArea] = null;
@@ -565,13 +569,15 @@ namespace meldenex.control
 
         public void Save()
         {
+            System.DateTime lastSave = map.lastTimeStamp;
             double seconds = map.LastSaveSeconds();
-            // Saves five seconds or less apart are dropped, so many building actions in a row
-            // write storage at most about once every five seconds.
+            // Saves five seconds or less after the last write are dropped, so many building
+            // actions in a row write storage at most about once every five seconds.
             if (seconds > 5)
             {
                 SaveLoadManager.Save();
             }
+            else if (lastSave > System.DateTime.MinValue && lastSave <= System.DateTime.Now) map.lastTimeStamp = lastSave;
         }
 
         public void SaveRemote()

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xunit;
 using meldenex.control;
 using meldenex.data;
@@ -18,6 +19,8 @@ namespace Game.Tests
             GameControl game = Play.Start();
             UIGameControl ui = game.uiGame;
             Map old = game.map;
+            game.CreateMap(MapAreaType.Mars);
+            Map mars = game.maps[MapAreaType.Mars];
             old.cashSession = 2500.0;
             int keys = old.keys;
             ui.openTechTree.onClick.Invoke();
@@ -40,6 +43,12 @@ namespace Game.Tests
             Assert.Equal(2003, (double)game.gameData.techPoints);
             Assert.Equal(2, map.resets);
             Assert.Equal(keys + 2, (int)map.keys);
+
+            game.ChangeMap(MapAreaType.Mars);
+            int tiles = mars.idTiles.Count;
+            mars.AddKey();
+            game.UnlockArea(mars.idAreas.Values.First(a => !a.explored).unlockBuildings.First(u => u != null));
+            Assert.True(mars.idTiles.Count > tiles);
         }
 
         [Fact]

@@ -83,6 +83,11 @@ namespace Game.Tests
             Assert.Equal(1, again.gameData.GetDrills(raw.resource.type));
 
             string save = PlayerPrefs.GetString("saveData");
+            again.map.lastTimeStamp = DateTime.Now.AddSeconds(-5.6);
+            again.Save();
+            System.Threading.Thread.Sleep(500);
+            again.Save();
+            Assert.NotEqual(save, save = PlayerPrefs.GetString("saveData"));
             PlayerPrefs.SetString("saveData", save.Substring(0, save.Length / 2));
             Play.Start(folder, 1);
             Assert.Equal(save.Substring(0, save.Length / 2), PlayerPrefs.GetString("saveData"));
