@@ -192,7 +192,7 @@ namespace meldenex.industry
                     if (type == BuildingType.Metropolis)
                     {
                         Metropolis metro = (this as Metropolis);
-                        sendAmount = Math.Min((int)metro.engineers, f.CraftingRequiredAmount(ResourceType.Engineer));
+                        sendAmount = Math.Min(metro.engineers, f.CraftingRequiredAmount(ResourceType.Engineer));
                     }
                     else
                     {
@@ -217,7 +217,7 @@ namespace meldenex.industry
                     // The amount is cut so the target storage reaches its limit exactly.
                     if (realSendAmount > productStorage.limit)
                     {
-                        sendAmount = (int)((productStorage.limit - productStorage.stored));
+                        sendAmount = productStorage.limit - productStorage.stored;
                     }
                     break;
 			}

@@ -28,5 +28,10 @@ namespace meldenex.industry
         {
             trains.Remove(train);
         }
+
+        public override void UpdateValues()
+        {
+            tile.area.map.UpdateTrainValues(this);
+        }
     }
 }

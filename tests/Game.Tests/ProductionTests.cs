@@ -142,6 +142,10 @@ namespace Game.Tests
             coal.storage.stored = 16777219;
             Play.Frames(1);
             Assert.Equal(0, coal.storage.stored);
+            steel.factoryStorages[R.Coal].SetLevel(46);
+            coal.storage.stored = 20000000000;
+            Play.Frames(1);
+            Assert.True(coal.storage.stored < 20000000000);
         }
 
         [Fact]

@@ -5,6 +5,7 @@ using meldenex.control;
 using meldenex.data;
 using meldenex.data.location;
 using meldenex.industry;
+using meldenex.industry.buildings;
 using meldenex.ui;
 using meldenex.ui.panels;
 using UnityEngine.UI;
@@ -209,6 +210,12 @@ namespace Game.Tests
             Play.Frames(1);
             Assert.Equal(50, fab.stock[ResourceType.BasicCircuitBoard]);
             Assert.Equal(30, boards.storage.stored);
+            fab.IncreaseLevel(1);
+            Storage engineers = ((Metropolis)Play.Tile(0, 0).building).storage;
+            engineers.SetLevel(60);
+            engineers.stored = 3000000000;
+            Play.Frames(1);
+            Assert.Equal(200, fab.stock[ResourceType.Engineer]);
 
             Unlock(game.map, ResourceType.Upper);
             Play.Tile(0, 3).hasAccess = true;

@@ -145,6 +145,10 @@ namespace Game.Tests
             Ui.train.upgrade.onClick.Invoke();
             Assert.Equal(cash - cost, (double)game.map.cash);
             Assert.True(train.weightLimit > limit);
+            Play.Frames(1);
+            game.OnSelectTile(s[0].tile);
+            game.SetBuyAmount(10);
+            Assert.Equal(game.values.GetStorageUpdateCost(10, train.level), train.updateCost);
             game.map.cash = 10;
             game.OnSelectTile(s[1].tile);
             Ui.newTrain.onClick.Invoke();
