@@ -26,8 +26,8 @@ namespace meldenex.control
         public static GameControl game;
 
         public HexMap hexMap;
-        public meldenex.data.location.Map map;
-        public Dictionary<MapAreaType, meldenex.data.location.Map> maps;
+        public Map map;
+        public Dictionary<MapAreaType, Map> maps;
         public Values values;
         public WarpControl warp;
         public GameSparksControl gameSparks;
@@ -48,7 +48,7 @@ namespace meldenex.control
         private bool _running = false;
         private bool _hack = false;
         private bool _loadMap = false;
-        private bool _fanctastic = false;
+        private bool _fantastic = false;
         private bool _cityReward = false;
 
         //TIMERS
@@ -74,7 +74,7 @@ namespace meldenex.control
                 taskControl = new TaskControl();
                 taskControl.taskUpdated += OnTaskUpdated;
 
-                StartCoroutine(meldenex.industry.transport.TrainRouteControl.TryToFindPath());
+                StartCoroutine(TrainRouteControl.TryToFindPath());
 
                 touchCamera.tileSelected += OnSelectTile;
                 touchCamera.mapMode = false;
@@ -88,7 +88,7 @@ namespace meldenex.control
 
                 Input.multiTouchEnabled = true;
 
-                maps = new Dictionary<MapAreaType, meldenex.data.location.Map>();
+                maps = new Dictionary<MapAreaType, Map>();
 
                 buyAmount = 1;
 
@@ -143,14 +143,13 @@ namespace meldenex.control
                 // before any pause never warps.
                 if (gameData.lastPauseTime != new System.DateTime())
                 {
-                    int seconds = 0;
                     System.DateTime now = System.DateTime.Now;
                     // The result is cut to whole seconds, so 45.9 seconds away counts as 45.
-                    seconds = (int)now.Subtract(gameData.lastPauseTime).TotalSeconds;
+                    int seconds = (int)now.Subtract(gameData.lastPauseTime).TotalSeconds;
 
                     // Offline earnings are capped at 12 hours: 12 * 60 * 60 = 43200 seconds, so a
                     // pause of two days still warps only 43200 seconds.
-                    if (seconds > 12 * 60 * 60) seconds = 12 * 60 * 60;
+                    if (seconds > GameData.Max_Seconds) seconds = GameData.Max_Seconds;
 
                     // Short pauses of 30 seconds or less are not replayed, so switching apps
                     // briefly costs at most 30 seconds of earnings and shows no time-travel
@@ -190,7 +189,7 @@ namespace meldenex.control
                     float ver = CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetFloat(Fields.Version);
                     // A stored version other than 0.58 with a local save forces a local load
                     // before the remote checks below, which may then load again over it.
-                    if (ver != 0.58f && SaveLoadManager.hasSaved)
+                    if (ver != LoadManager.VER && SaveLoadManager.hasSaved)
                     {
                         LoadMapData(false);
                     }
@@ -284,7 +283,7 @@ namespace meldenex.control
             if(taskControl.currentTask != null)
                 taskControl.currentTask.Deactivate();
 
-            maps = new Dictionary<MapAreaType, meldenex.data.location.Map>();
+            maps = new Dictionary<MapAreaType, Map>();
 
             Clear();
 
@@ -319,7 +318,7 @@ namespace meldenex.control
             if(!maps.ContainsKey(type) || maps[type] == null)
             {
                 // The seed is drawn from 0 to 9999999, so each new map gets a different layout.
-                meldenex.data.location.Map newMap = new StoryMap((int)(Random.value * 10000000), type);
+                Map newMap = new StoryMap((int)(Random.value * 10000000), type);
                 newMap.InitMap();
                 maps[newMap.mapArea] = newMap;
 
@@ -493,7 +492,7 @@ namespace meldenex.control
             {
                 // The maps are rebuilt from scratch; the save loader is expected to fill this
                 // dictionary and gameData.mapArea.
-                maps = new Dictionary<MapAreaType, meldenex.data.location.Map>();
+                maps = new Dictionary<MapAreaType, Map>();
 
                 if (importStr == null)
                 {
@@ -532,7 +531,7 @@ namespace meldenex.control
             int seconds = map.LastSaveSeconds();
             // Offline time since the last save follows the same 12-hour cap as a resume from
             // pause.
-            if (seconds > 12 * 60 * 60) seconds = 12 * 60 * 60;
+            if (seconds > GameData.Max_Seconds) seconds = GameData.Max_Seconds;
 
             if (gameData.tvBoost)
             {
@@ -747,12 +746,12 @@ namespace meldenex.control
 
         public void PlayFantastic()
         {
-            if(!_fanctastic)
+            if(!_fantastic)
             {
                 SoundManager.PlaySound("fantastic");
-                _fanctastic = true;
+                _fantastic = true;
                 DOVirtual.DelayedCall(1f, () => {
-                    _fanctastic = false;
+                    _fantastic = false;
                 });
             }
         }
@@ -1367,11 +1366,11 @@ namespace meldenex.control
         {
             // Map coordinates become world space at 2.22 units per column and 1.92 per row, so
             // tile (row 10, col 5) sits at (11.1, 19.2).
-            _coordsToScreen.Set(coords.col * 2.22f, coords.row * 1.92f);
+            _coordsToScreen.Set(coords.col * HexTile.Width, coords.row * HexTile.Height);
             return touchCamera.CameraRect.Contains(_coordsToScreen);
         }
 
-        public meldenex.industry.transport.Train CreateTrain(TrainStation trainStation)
+        public Train CreateTrain(TrainStation trainStation)
         {
             double cost = values.GetTrainBaseCost(map.trains.Count);
             if (cost > map.cash) return null;
