@@ -20,7 +20,7 @@ namespace meldenex.ui.components
             gameObject.SetActive(entry != null);
             if (entry == null) return;
             string kind = entry.rewardType == TaskRewardType.Gold ? " Gold" : " Time Crystals";
-            amount.text = Formater.FormatNumber((double)entry.amount, true) + kind;
+            amount.text = Formater.FormatNumber(entry.amount, true) + kind;
         }
     }
 }

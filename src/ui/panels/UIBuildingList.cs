@@ -66,23 +66,23 @@ namespace meldenex.ui.panels
         /// </summary>
         void OnItemLoaded(RecyclableListView.RecyclableListItemBase item)
         {
-            UIBuildingListItem io = item as UIBuildingListItem;
+            UIBuildingListItem row = item as UIBuildingListItem;
             switch (selectedType)
             {
                 case BuildingType.Metropolis:
-                    (io as UIBuildingListCity).Setup(GameControl.game.map.metropolisBuildings[item.Index]);
+                    (row as UIBuildingListCity).Setup(GameControl.game.map.metropolisBuildings[item.Index]);
                     break;
                 case BuildingType.Extractor:
-                    (io as UIBuildingListExtractorItem).Setup(GameControl.game.map.extractorsBuildings[item.Index]);
+                    (row as UIBuildingListExtractorItem).Setup(GameControl.game.map.extractorsBuildings[item.Index]);
                     break;
                 case BuildingType.Factory:
-                    (io as UIBuildingListFactoryItem).Setup(GameControl.game.map.factoryBuildings[item.Index]);
+                    (row as UIBuildingListFactoryItem).Setup(GameControl.game.map.factoryBuildings[item.Index]);
                     break;
                 case BuildingType.Station:
-                    (io as UIBuildingListStation).Setup(GameControl.game.map.trainStations[item.Index]);
+                    (row as UIBuildingListStation).Setup(GameControl.game.map.trainStations[item.Index]);
                     break;
                 case BuildingType.Tracks:
-                    (io as UIBuildingListTrainItem).Setup(GameControl.game.map.trains[item.Index]);
+                    (row as UIBuildingListTrainItem).Setup(GameControl.game.map.trains[item.Index]);
                     break;
             }
         }
@@ -167,19 +167,19 @@ namespace meldenex.ui.panels
             switch (selectedType)
             {
                 case BuildingType.Metropolis:
-                    item = GetGO(_poolC, CityTemplate);
+                    item = GetItem(_poolC, CityTemplate);
                     break;
                 case BuildingType.Extractor:
-                    item = GetGO(_poolE, ExtractorTemplate);
+                    item = GetItem(_poolE, ExtractorTemplate);
                     break;
                 case BuildingType.Factory:
-                    item = GetGO(_poolF, FacrtoryTemplate);
+                    item = GetItem(_poolF, FacrtoryTemplate);
                     break;
                 case BuildingType.Station:
-                    item = GetGO(_poolS, StationTemplate);
+                    item = GetItem(_poolS, StationTemplate);
                     break;
                 case BuildingType.Tracks:
-                    item = GetGO(_poolT, TrainTemplate);
+                    item = GetItem(_poolT, TrainTemplate);
                     break;
             }
             return item;
@@ -216,18 +216,18 @@ namespace meldenex.ui.panels
         /// Reuses a pooled row when one exists, otherwise instantiates one from the template. The
         /// template must carry a UIBuildingListItem component.
         /// </summary>
-        UIBuildingListItem GetGO(List<UIBuildingListItem> pool, GameObject template)
+        UIBuildingListItem GetItem(List<UIBuildingListItem> pool, GameObject template)
         {
-            UIBuildingListItem option = null;
+            UIBuildingListItem item;
             if (pool.Count > 0)
             {
-                option = pool[0];
+                item = pool[0];
                 pool.RemoveAt(0);
-                return option;
+                return item;
             }
-            GameObject o = Instantiate(template);
-            option = o.GetComponent<UIBuildingListItem>();
-            return option;
+            GameObject go = Instantiate(template);
+            item = go.GetComponent<UIBuildingListItem>();
+            return item;
         }
     }
 }

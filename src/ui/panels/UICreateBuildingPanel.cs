@@ -110,17 +110,17 @@ namespace meldenex.ui.panels
             // Returns every row to the pool first, so a row is never listed twice or left
             // subscribed twice to OnResourceSelected.
             Clear();
-            UICreateBuildingType resource;
+            UICreateBuildingType row;
 
             // show available
             bool hasElectronic = false;
             bool hasRocket = false;
             foreach (ResourceType type in GameControl.game.map.mapValues.resourcesAvailable)
             {
-                resource = GetSlot();
-                resource.Setup(type);
-                resource.resourceSelected += OnResourceSelected;
-                _items.Add(resource);
+                row = GetSlot();
+                row.Setup(type);
+                row.resourceSelected += OnResourceSelected;
+                _items.Add(row);
 
                 // Either circuit board resource makes the fabricator entry appear.
                 if (type == ResourceType.BasicCircuitBoard || type == ResourceType.PrintedCircuitBoard)
@@ -181,8 +181,7 @@ namespace meldenex.ui.panels
         public void Clear()
         {
             int i;
-            int l;
-            l = _items.Count;
+            int l = _items.Count;
             for (i = 0; i < l; i++)
             {
                 ReturnSlot(_items[i]);
@@ -212,7 +211,7 @@ namespace meldenex.ui.panels
         /// </summary>
         private UICreateBuildingType GetSlot()
         {
-            UICreateBuildingType row = null;
+            UICreateBuildingType row;
             if (this._pool.Count > 0)
             {
                 row = this._pool[0];
@@ -225,8 +224,7 @@ namespace meldenex.ui.panels
             }
             else
             {
-                GameObject go;
-                go = Instantiate<GameObject>(CellTemplate);
+                GameObject go = Instantiate(CellTemplate);
                 go.transform.SetParent(this.VList.transform, false);
                 return go.GetComponent<UICreateBuildingType>();
             }

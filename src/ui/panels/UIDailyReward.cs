@@ -52,7 +52,7 @@ namespace meldenex.ui.panels
             // sibling indices and the rewards derived from them change too.
             currentReward.transform.SetSiblingIndex(daysInARow);
             // The cash bonus is 12.3% of session cash. For example, 1,000 gives 123.
-            string cashBonus = Formater.FormatNumber((double)GameControl.game.map.cashSession * 0.123f, true);
+            string cashBonus = Formater.FormatNumber(GameControl.game.map.cashSession * 0.123f, true);
             string desc;
             Sprite icon;
             bool isCash;
@@ -88,7 +88,7 @@ namespace meldenex.ui.panels
                 {
                     slot.Setup(icon, title, "Collected!");
                 }
-                else if (sibling == daysInARow && isCash != false)
+                else if (sibling == daysInARow && isCash)
                 {
                     slot.Setup(icon, title, cashBonus);
                 }

@@ -52,8 +52,8 @@ namespace meldenex.ui.panels
         /// pages must list every page field, because HidePages only hides what is in this array.
         /// </summary>
         private GameObject[] pages;
-        private int pI;
-        private int pL;
+        private int pageIndex;
+        private int pageCount;
     public void Awake()
         {
             Close.onClick.AddListener(CloseWindow);
@@ -70,7 +70,7 @@ namespace meldenex.ui.panels
                 PageFabricator,
                 PageProgress
             };
-            pL = pages.Length;
+            pageCount = pages.Length;
             // Toggles also fire when switched off. The on check makes sure only the newly selected
             // toggle changes the page.
             HowToPlay.onValueChanged.AddListener((bool on) => {
@@ -174,9 +174,9 @@ namespace meldenex.ui.panels
         }
         private void HidePages()
         {
-            for (pI = this.pL - 1; pI >= 0; --pI)
+            for (pageIndex = this.pageCount - 1; pageIndex >= 0; --pageIndex)
             {
-                this.pages[pI].SetActive(false);
+                this.pages[pageIndex].SetActive(false);
             }
         }
         public override void CloseWindow()

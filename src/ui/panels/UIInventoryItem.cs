@@ -23,9 +23,6 @@ namespace meldenex.ui.panels
         public Image icon;
         public TextMeshProUGUI title;
         public TextMeshProUGUI description;
-        public UIInventoryItem()
-        {
-        }
         public void Setup(BuildingResource resource)
         {
             ResourceType type = resource.type;

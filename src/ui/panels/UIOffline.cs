@@ -20,9 +20,6 @@ namespace meldenex.ui.panels
         public Slider timeAmount;
         public RectTransform progress;
         public RectTransform progressBar;
-        public UIOffline()
-        {
-        }
         private void Awake()
         {
         }

@@ -14,6 +14,7 @@ using meldenex.data.location;
 using meldenex.ui.components;
 using meldenex.ui.panels;
 using meldenex.utils;
+using meldenex.serialize;
 
 namespace meldenex.ui.panels
 {
@@ -37,22 +38,17 @@ namespace meldenex.ui.panels
         public PressHandler Twitter;
         public PressHandler FB;
 
-        public UIOptions()
-        {
-        }
-
         public void Awake()
         {
             Close.onClick.AddListener(CloseWindow);
-            NewGame.onClick.AddListener(OnConfirm);
+            NewGame.onClick.AddListener(OpenNewGameConfirm);
             SaveGame.onClick.AddListener(OnSaveGame);
 
             Contact.OnPress.AddListener(OnContact);
             Twitter.OnPress.AddListener(OnTwitter);
             FB.OnPress.AddListener(OnFB);
             
-            // The version label is built from a float literal and is not read from the build.
-            version.text = "Rocket Valley Tycoon " + 0.58f;
+            version.text = "Rocket Valley Tycoon " + LoadManager.VER;
 
             toggleSFX.onValueChanged.AddListener(OnSFXToggle);
             toggleMusic.onValueChanged.AddListener(OnMusicToggle);
@@ -66,7 +62,7 @@ namespace meldenex.ui.panels
             GameControl.game.SaveRemote();
         }
 
-        private void OnConfirm()
+        private void OpenNewGameConfirm()
         {
             this.newGameConfirm.gameObject.SetActive(true);
         }

@@ -35,10 +35,10 @@ namespace meldenex.ui.panels
             }
             newName.onValueChanged.AddListener(OnChange);
         }
-        private void OnChange(string arg0)
+        private void OnChange(string text)
         {
             // Keeps confirm disabled while the name is empty.
-            confirm.interactable = arg0.Length > 0;
+            confirm.interactable = text.Length > 0;
         }
         public void Open(string name)
         {

@@ -31,20 +31,20 @@ namespace meldenex.ui.panels
         }
         public void Open(LaunchPad launchPad)
         {
-            double value = 0;
+            double colonists = 0;
             // Only the Earth map gives a reward. Other maps show 0.
             switch (GameControl.game.map.mapArea)
             {
                 case MapAreaType.Earth:
                     // Reward equals rockets times SpecialCashPerRocket. For example, 4 rockets at
                     // 25 each gives 100.
-                    value = launchPad.rockets * GameControl.game.map.mapValues.SpecialCashPerRocket;
+                    colonists = launchPad.rockets * GameControl.game.map.mapValues.SpecialCashPerRocket;
                     break;
                 default:
                     break;
             }
             this.rocketsAmount.text = Formater.FormatNumber(launchPad.rockets, true);
-            this.techpointsAmount.text = Formater.FormatNumber(value, true);
+            this.techpointsAmount.text = Formater.FormatNumber(colonists, true);
             // Shows the panel after a one-second delay. The last argument true makes DOTween
             // ignore timeScale, so the delay still runs while the game is paused.
             DOVirtual.DelayedCall(1, () =>

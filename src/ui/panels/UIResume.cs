@@ -28,9 +28,6 @@ namespace meldenex.ui.panels
         public TextMeshProUGUI EarningLabel;
 
         public double amount;
-        public UIResume()
-        {
-        }
         private void Start()
         {
             this.close.onClick.AddListener(CloseWindow);

@@ -32,9 +32,6 @@ namespace meldenex.ui.panels
         public GameObject AdBG;
         public Button WatchAd;
         public TextMeshProUGUI WatchAdLabel;
-        public UIReward()
-        {
-        }
         public void Awake()
         {
             Close.onClick.AddListener(OnCloseWindow);

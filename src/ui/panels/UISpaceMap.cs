@@ -23,10 +23,6 @@ namespace meldenex.ui.panels
         public UITapButton mars;
         public Button close;
 
-        public UISpaceMap()
-        {
-        }
-
         private void Start()
         {
             close.onClick.AddListener(CloseWindow);
