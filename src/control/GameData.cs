@@ -36,7 +36,7 @@ namespace meldenex.control {
         public GameData() {
             techPoints = new ObscuredDouble();
             boostTVTime = new ObscuredDouble();
-            cola = new ObscuredInt();
+            cola = 0;
             crystals = new ObscuredInt();
             boostMultiplier = new ObscuredInt();
             boostGoldMultiplier = new ObscuredInt();
@@ -71,7 +71,7 @@ namespace meldenex.control {
 
             // Overshoot is clamped. With 5 seconds left, decreasing by 8 gives -3, which resets to
             // 0 and restores the gold multiplier to 1.
-            if ((double) boostTVTime <= 0) {
+            if (boostTVTime <= 0) {
                 tvBoost = false;
                 boostTVTime = 0;
                 boostGoldMultiplier = 1;

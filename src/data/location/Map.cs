@@ -132,18 +132,18 @@ namespace meldenex.data.location
 		{
 			get
 			{
-				int num = 0;
+				int count = 0;
 				using (Dictionary<int, Area>.Enumerator enumerator = this.idAreas.GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
 						if (enumerator.Current.Value.explored)
 						{
-							num++;
+							count++;
 						}
 					}
 				}
-				return num;
+				return count;
 			}
 		}
 
@@ -159,11 +159,11 @@ namespace meldenex.data.location
 		{
 			if (useTVBoost)
 			{
-				amount *= (double)((int)GameControl.game.gameData.boostGoldMultiplier);
+				amount *= GameControl.game.gameData.boostGoldMultiplier;
 			}
-			this.cash = (double)this.cash + amount;
-			this.cashSession = (double)this.cashSession + amount;
-			this.lifeTimeCash = (double)this.lifeTimeCash + amount;
+			this.cash = this.cash + amount;
+			this.cashSession = this.cashSession + amount;
+			this.lifeTimeCash = this.lifeTimeCash + amount;
 		}
 
 		/// <summary>
@@ -172,13 +172,13 @@ namespace meldenex.data.location
 		/// </summary>
 		public int LastSaveSeconds()
 		{
-			double num = 0.0;
+			double seconds = 0.0;
 			if (this.lastTimeStamp > DateTime.MinValue && this.lastTimeStamp < DateTime.MaxValue)
 			{
-				num = DateTime.Now.Subtract(this.lastTimeStamp).TotalSeconds;
+				seconds = DateTime.Now.Subtract(this.lastTimeStamp).TotalSeconds;
 			}
 			this.lastTimeStamp = DateTime.Now;
-			return (int)num;
+			return (int)seconds;
 		}
 
 		public void SetLoading(bool value)
@@ -191,7 +191,7 @@ namespace meldenex.data.location
 		/// </summary>
 		public void UpdateBoost()
 		{
-			this.boost = 1f + (float)this.boostLevels * 0.001f;
+			this.boost = 1f + this.boostLevels * 0.001f;
 		}
 
 		/// <summary>
@@ -209,16 +209,16 @@ namespace meldenex.data.location
 			{
 				// trL is the index of the last train (Count - 1), and -1 when there are none, so
 				// the loop starts at trL itself rather than at trL - 1.
-				int num = this.trL;
-				while (num >= 0)
+				int i = this.trL;
+				while (i >= 0)
 				{
-					Train train = this.trains[num];
+					Train train = this.trains[i];
 					if (train.stopped && train.hasPath)
 					{
 						train.StartTrip();
 					}
 					train.CheckForUnloadCargo();
-					num--;
+					i--;
 				}
 			}
 			catch (Exception ex)
@@ -232,31 +232,31 @@ namespace meldenex.data.location
 			{
 				// The building loops walk backwards over cached counts (fbL, mL, fL, eL) instead
 				// of reading Count on each pass.
-				int num = this.fbL - 1;
-				while (num >= 0)
+				int i = this.fbL - 1;
+				while (i >= 0)
 				{
-					this.fabricatorBuildings[num].TickUpdate();
-					num--;
+					this.fabricatorBuildings[i].TickUpdate();
+					i--;
 				}
-				num = this.mL - 1;
-				while (num >= 0)
+				i = this.mL - 1;
+				while (i >= 0)
 				{
-					this.metropolisBuildings[num].TickUpdate();
-					num--;
+					this.metropolisBuildings[i].TickUpdate();
+					i--;
 				}
-				num = this.fL - 1;
-				while (num >= 0)
+				i = this.fL - 1;
+				while (i >= 0)
 				{
-					this.factoryBuildings[num].TickUpdate();
-					this.moneyPS += this.factoryBuildings[num].management.GetMoneyPS();
-					num--;
+					this.factoryBuildings[i].TickUpdate();
+					this.moneyPS += this.factoryBuildings[i].management.GetMoneyPS();
+					i--;
 				}
-				num = this.eL - 1;
-				while (num >= 0)
+				i = this.eL - 1;
+				while (i >= 0)
 				{
-					this.extractorsBuildings[num].TickUpdate();
-					this.moneyPS += this.extractorsBuildings[num].management.GetMoneyPS();
-					num--;
+					this.extractorsBuildings[i].TickUpdate();
+					this.moneyPS += this.extractorsBuildings[i].management.GetMoneyPS();
+					i--;
 				}
 			}
 			catch (Exception ex2)
@@ -274,11 +274,11 @@ namespace meldenex.data.location
 			}
 			try
 			{
-				int num = this.trL;
-				while (num >= 0)
+				int i = this.trL;
+				while (i >= 0)
 				{
-					this.trains[num].TickUpdate();
-					num--;
+					this.trains[i].TickUpdate();
+					i--;
 				}
 			}
 			catch (Exception ex3)
@@ -309,7 +309,7 @@ namespace meldenex.data.location
 			for (int i = this.trL; i >= 0; i--)
 			{
 				Train train = this.trains[i];
-				if (train.hasPath && (object)train.route[0] == (object)station)
+				if (train.hasPath && train.route[0] == station)
 				{
 					train.UpdateValues();
 				}
@@ -357,7 +357,7 @@ namespace meldenex.data.location
 			return null;
 		}
 
-		public virtual Area GetAreaId(int aid)
+		public virtual Area GetAreaById(int aid)
 		{
 			return null;
 		}
@@ -419,30 +419,30 @@ namespace meldenex.data.location
 			tile.OnTileUpdate();
 			for (int i = 0; i < 6; i++)
 			{
-				Tile tile2 = this.Neighboor(tile, (Direction)i);
-				if (tile2 != null && tile2.hasBuilding)
+				Tile neighbour = this.Neighboor(tile, (Direction)i);
+				if (neighbour != null && neighbour.hasBuilding)
 				{
-					Building building2 = tile2.building;
-					ResourceType productionType = building2.GetProductionType();
-					if (building is ExtractorBuilding && building2.HasCraftingRequirement(building.GetProductionType()))
+					Building neighbourBuilding = neighbour.building;
+					ResourceType productionType = neighbourBuilding.GetProductionType();
+					if (building is ExtractorBuilding && neighbourBuilding.HasCraftingRequirement(building.GetProductionType()))
 					{
-						(building as ExtractorBuilding).AddDirectCargo(building2);
+						(building as ExtractorBuilding).AddDirectCargo(neighbourBuilding);
 					}
-					if (building2 is ExtractorBuilding && building.HasCraftingRequirement(productionType))
+					if (neighbourBuilding is ExtractorBuilding && building.HasCraftingRequirement(productionType))
 					{
-						(building2 as ExtractorBuilding).AddDirectCargo(building);
+						(neighbourBuilding as ExtractorBuilding).AddDirectCargo(building);
 					}
-					if (tile2.building is TrainTracks)
+					if (neighbour.building is TrainTracks)
 					{
 						for (int j = this.trL; j >= 0; j--)
 						{
-							this.trains[j].TrackNeighboorAdded(tile2);
+							this.trains[j].TrackNeighboorAdded(neighbour);
 						}
-						tile2.OnTileUpdate();
+						neighbour.OnTileUpdate();
 					}
-					if (building is TrainTracks && tile2.building is TrainTracks)
+					if (building is TrainTracks && neighbour.building is TrainTracks)
 					{
-						tile2.OnTileUpdate();
+						neighbour.OnTileUpdate();
 					}
 				}
 			}
@@ -504,10 +504,10 @@ namespace meldenex.data.location
 		{
 			for (int i = 0; i < 6; i++)
 			{
-				Tile tile2 = this.Neighboor(tile, (Direction)i);
-				if (tile2 != null && tile2.hasBuilding && tile2.building is ExtractorBuilding)
+				Tile neighbour = this.Neighboor(tile, (Direction)i);
+				if (neighbour != null && neighbour.hasBuilding && neighbour.building is ExtractorBuilding)
 				{
-					(tile2.building as ExtractorBuilding).RemoveDirectCargo(building);
+					(neighbour.building as ExtractorBuilding).RemoveDirectCargo(building);
 				}
 			}
 		}
@@ -516,14 +516,14 @@ namespace meldenex.data.location
 		{
 			for (int i = 0; i < 6; i++)
 			{
-				Tile tile2 = this.Neighboor(tile, (Direction)i);
-				if (tile2 != null && tile2.hasBuilding && tile2.building is TrainTracks)
+				Tile neighbour = this.Neighboor(tile, (Direction)i);
+				if (neighbour != null && neighbour.hasBuilding && neighbour.building is TrainTracks)
 				{
 					for (int j = this.trL; j >= 0; j--)
 					{
-						this.trains[j].TrackNeighboorDeleted(tile2.building.tile, tile);
+						this.trains[j].TrackNeighboorDeleted(neighbour.building.tile, tile);
 					}
-					tile2.OnTileUpdate();
+					neighbour.OnTileUpdate();
 				}
 			}
 		}
@@ -550,29 +550,29 @@ namespace meldenex.data.location
 
 		public virtual void UpdateNeighboors()
 		{
-			int num = this.eL - 1;
-			while (num >= 0)
+			int i = this.eL - 1;
+			while (i >= 0)
 			{
-				this.UpdateNeighboor(this.extractorsBuildings[num]);
-				num--;
+				this.UpdateNeighboor(this.extractorsBuildings[i]);
+				i--;
 			}
-			num = this.fL - 1;
-			while (num >= 0)
+			i = this.fL - 1;
+			while (i >= 0)
 			{
-				this.UpdateNeighboor(this.factoryBuildings[num]);
-				num--;
+				this.UpdateNeighboor(this.factoryBuildings[i]);
+				i--;
 			}
-			num = this.fbL - 1;
-			while (num >= 0)
+			i = this.fbL - 1;
+			while (i >= 0)
 			{
-				this.UpdateNeighboor(this.fabricatorBuildings[num]);
-				num--;
+				this.UpdateNeighboor(this.fabricatorBuildings[i]);
+				i--;
 			}
-			num = this.mL - 1;
-			while (num >= 0)
+			i = this.mL - 1;
+			while (i >= 0)
 			{
-				this.UpdateNeighboor(this.metropolisBuildings[num]);
-				num--;
+				this.UpdateNeighboor(this.metropolisBuildings[i]);
+				i--;
 			}
 		}
 
@@ -581,22 +581,22 @@ namespace meldenex.data.location
 			Tile tile = building.tile;
 			for (int i = 0; i < 6; i++)
 			{
-				Tile tile2 = this.Neighboor(tile, (Direction)i);
-				if (tile2 != null && tile2.hasBuilding)
+				Tile neighbour = this.Neighboor(tile, (Direction)i);
+				if (neighbour != null && neighbour.hasBuilding)
 				{
 					if (building is ExtractorBuilding)
 					{
-						if (tile2.building is FactoryBuilding)
+						if (neighbour.building is FactoryBuilding)
 						{
-							FactoryBuilding factoryBuilding = tile2.building as FactoryBuilding;
+							FactoryBuilding factoryBuilding = neighbour.building as FactoryBuilding;
 							if (factoryBuilding.HasCraftingRequirement((building as ExtractorBuilding).resource.type))
 							{
 								(building as ExtractorBuilding).AddDirectCargo(factoryBuilding);
 							}
 						}
-						if (building is FactoryBuilding && tile2.building is ExtractorBuilding)
+						if (building is FactoryBuilding && neighbour.building is ExtractorBuilding)
 						{
-							ExtractorBuilding extractorBuilding = tile2.building as ExtractorBuilding;
+							ExtractorBuilding extractorBuilding = neighbour.building as ExtractorBuilding;
 							if ((building as FactoryBuilding).HasCraftingRequirement(extractorBuilding.resource.type))
 							{
 								extractorBuilding.AddDirectCargo(building as FactoryBuilding);
@@ -605,12 +605,12 @@ namespace meldenex.data.location
 					}
 					else if (building is Fabricator)
 					{
-						if (tile2.building is FactoryBuilding)
+						if (neighbour.building is FactoryBuilding)
 						{
-							FactoryBuilding factoryBuilding2 = tile2.building as FactoryBuilding;
-							if (building.HasCraftingRequirement(factoryBuilding2.resource.type))
+							FactoryBuilding factoryBuilding = neighbour.building as FactoryBuilding;
+							if (building.HasCraftingRequirement(factoryBuilding.resource.type))
 							{
-								factoryBuilding2.AddDirectCargo(building);
+								factoryBuilding.AddDirectCargo(building);
 							}
 						}
 					}
@@ -621,7 +621,7 @@ namespace meldenex.data.location
 							this.trains[j].TrackNeighboorAdded(building.tile);
 						}
 					}
-					tile2.OnTileUpdate();
+					neighbour.OnTileUpdate();
 				}
 			}
 		}
@@ -660,10 +660,10 @@ namespace meldenex.data.location
 
 		public Tile Neighboor(Tile tile, Direction direction)
 		{
-			int num = tile.coords.row;
-			int num2 = tile.coords.col;
-			Coords.Neighboor(ref num, ref num2, direction);
-			return this.GetTile(num, num2);
+			int row = tile.coords.row;
+			int col = tile.coords.col;
+			Coords.Neighboor(ref row, ref col, direction);
+			return this.GetTile(row, col);
 		}
 
 		/// <summary>
@@ -672,8 +672,8 @@ namespace meldenex.data.location
 		/// </summary>
 		public Tile GetTile(int row, int col)
 		{
-			Dictionary<int, Tile> row2 = this.GetRow(row);
-			if (!row2.ContainsKey(col))
+			Dictionary<int, Tile> tileRow = this.GetRow(row);
+			if (!tileRow.ContainsKey(col))
 			{
 				return null;
 			}
@@ -709,97 +709,97 @@ namespace meldenex.data.location
 		/// </summary>
 		public virtual Dictionary<string, object> Serialize()
 		{
-			Dictionary<string, object> dictionary = new Dictionary<string, object>();
-			dictionary.Add(Fields.TIIDC, Tile.IDCOUNT);
-			dictionary.Add(Fields.TRIDC, Train.IDCOUNT);
-			dictionary.Add(Fields.BIIDC, Building.IDCOUNT);
+			Dictionary<string, object> data = new Dictionary<string, object>();
+			data.Add(Fields.TIIDC, Tile.IDCOUNT);
+			data.Add(Fields.TRIDC, Train.IDCOUNT);
+			data.Add(Fields.BIIDC, Building.IDCOUNT);
 			// Ticks are stored as a string and read back with Convert.ToInt64, which keeps the
 			// full 64-bit value.
-			dictionary.Add(Fields.LastTimeStamp, this.lastTimeStamp.Ticks.ToString());
-			dictionary.Add(Fields.Seed, this.seed);
-			dictionary.Add(Fields.Resets, this.resets);
-			dictionary.Add(Fields.LifeTimeCash, (double)this.lifeTimeCash);
-			dictionary.Add(Fields.RocketsLaunched, (double)this.rocketsLaunched);
-			dictionary.Add(Fields.CashSession, (double)this.cashSession);
-			dictionary.Add(Fields.Cash, (double)this.cash);
-			dictionary.Add(Fields.LastCashSpecial, (double)this.lastSpecialLimit);
-			dictionary.Add(Fields.CashSpecial, (double)this.specialCash);
-			dictionary.Add(Fields.BoostMultiplier, this.boostLevels);
-			dictionary.Add(Fields.Keys, (int)this.keys);
-			dictionary.Add(Fields.KeysSession, (int)this.keysSession);
-			dictionary.Add(Fields.TechLevel, this.techLevel);
+			data.Add(Fields.LastTimeStamp, this.lastTimeStamp.Ticks.ToString());
+			data.Add(Fields.Seed, this.seed);
+			data.Add(Fields.Resets, this.resets);
+			data.Add(Fields.LifeTimeCash, (double)this.lifeTimeCash);
+			data.Add(Fields.RocketsLaunched, (double)this.rocketsLaunched);
+			data.Add(Fields.CashSession, (double)this.cashSession);
+			data.Add(Fields.Cash, (double)this.cash);
+			data.Add(Fields.LastCashSpecial, (double)this.lastSpecialLimit);
+			data.Add(Fields.CashSpecial, (double)this.specialCash);
+			data.Add(Fields.BoostMultiplier, this.boostLevels);
+			data.Add(Fields.Keys, (int)this.keys);
+			data.Add(Fields.KeysSession, (int)this.keysSession);
+			data.Add(Fields.TechLevel, this.techLevel);
 			int count = this.extractorsBuildings.Count;
 			List<Dictionary<string, object>> list = new List<Dictionary<string, object>>(count);
 			for (int i = 0; i < count; i++)
 			{
 				list.Add(this.extractorsBuildings[i].Serialize());
 			}
-			dictionary.Add(Fields.Extractors, list);
+			data.Add(Fields.Extractors, list);
 			count = this.factoryBuildings.Count;
 			list = new List<Dictionary<string, object>>(count);
-			for (int j = 0; j < count; j++)
+			for (int i = 0; i < count; i++)
 			{
-				list.Add(this.factoryBuildings[j].Serialize());
+				list.Add(this.factoryBuildings[i].Serialize());
 			}
-			dictionary.Add(Fields.Factories, list);
+			data.Add(Fields.Factories, list);
 			count = this.fabricatorBuildings.Count;
 			list = new List<Dictionary<string, object>>(count);
-			for (int k = 0; k < count; k++)
+			for (int i = 0; i < count; i++)
 			{
-				list.Add(this.fabricatorBuildings[k].Serialize());
+				list.Add(this.fabricatorBuildings[i].Serialize());
 			}
-			dictionary.Add(Fields.Fabricators, list);
+			data.Add(Fields.Fabricators, list);
 			count = this.launchBuildings.Count;
 			list = new List<Dictionary<string, object>>(count);
-			for (int l = 0; l < count; l++)
+			for (int i = 0; i < count; i++)
 			{
-				list.Add(this.launchBuildings[l].Serialize());
+				list.Add(this.launchBuildings[i].Serialize());
 			}
-			dictionary.Add(Fields.LaunchPad, list);
+			data.Add(Fields.LaunchPad, list);
 			count = this.trainTracks.Count;
 			// Each track is saved as "tileId,buildingId" rather than as a dictionary.
-			string[] array = new string[count];
-			for (int m = 0; m < count; m++)
+			string[] tracks = new string[count];
+			for (int i = 0; i < count; i++)
 			{
-				array[m] = this.trainTracks[m].tile.id + "," + this.trainTracks[m].id;
+				tracks[i] = this.trainTracks[i].tile.id + "," + this.trainTracks[i].id;
 			}
-			dictionary.Add(Fields.TrainTracks, array);
+			data.Add(Fields.TrainTracks, tracks);
 			count = this.trainStations.Count;
 			list = new List<Dictionary<string, object>>(count);
-			for (int n = 0; n < count; n++)
+			for (int i = 0; i < count; i++)
 			{
-				list.Add(this.trainStations[n].Serialize());
+				list.Add(this.trainStations[i].Serialize());
 			}
-			dictionary.Add(Fields.TrainStations, list);
+			data.Add(Fields.TrainStations, list);
 			count = this.trains.Count;
 			list = new List<Dictionary<string, object>>(count);
-			for (int num = 0; num < count; num++)
+			for (int i = 0; i < count; i++)
 			{
-				list.Add(this.trains[num].Serialize());
+				list.Add(this.trains[i].Serialize());
 			}
-			dictionary.Add(Fields.Trains, list);
-			List<object> list2 = new List<object>();
+			data.Add(Fields.Trains, list);
+			List<object> tiles = new List<object>();
 			StringBuilder stringBuilder = new StringBuilder(string.Empty);
 			// Tiles that were modified are saved in full. Every other tile is packed into one
 			// comma string of exactly 8 values in a fixed order: id, area id, type, graphic
 			// variation, resource type, row, col, friendliness. Two such tiles give 16 values.
-			foreach (KeyValuePair<int, Tile> current in this.idTiles)
+			foreach (KeyValuePair<int, Tile> entry in this.idTiles)
 			{
-				Tile value = current.Value;
-				if (value.modified)
+				Tile tile = entry.Value;
+				if (tile.modified)
 				{
-					list2.Add(value.Serialize());
+					tiles.Add(tile.Serialize());
 				}
 				else
 				{
-					stringBuilder.Append(value.id + ",");
-					stringBuilder.Append(value.area.id + ",");
-					stringBuilder.Append((int)value.type + ",");
-					stringBuilder.Append(value.graphicVariation + ",");
-					stringBuilder.Append((int)value.resource.type + ",");
-					stringBuilder.Append(value.coords.row + ",");
-					stringBuilder.Append(value.coords.col + ",");
-					stringBuilder.Append(value.friendlinessLevel + ",");
+					stringBuilder.Append(tile.id + ",");
+					stringBuilder.Append(tile.area.id + ",");
+					stringBuilder.Append((int)tile.type + ",");
+					stringBuilder.Append(tile.graphicVariation + ",");
+					stringBuilder.Append((int)tile.resource.type + ",");
+					stringBuilder.Append(tile.coords.row + ",");
+					stringBuilder.Append(tile.coords.col + ",");
+					stringBuilder.Append(tile.friendlinessLevel + ",");
 				}
 			}
 			// The trailing comma is cut off before saving. When every tile was modified, the key
@@ -807,10 +807,10 @@ namespace meldenex.data.location
 			if (stringBuilder != null && stringBuilder.Length > 2)
 			{
 				stringBuilder.Remove(stringBuilder.Length - 1, 1);
-				dictionary.Add(Fields.RawTiles, stringBuilder.ToString());
+				data.Add(Fields.RawTiles, stringBuilder.ToString());
 			}
-			dictionary.Add(Fields.Tiles, list2);
-			return dictionary;
+			data.Add(Fields.Tiles, tiles);
+			return data;
 		}
 
 		/// <summary>
@@ -943,8 +943,7 @@ namespace meldenex.data.location
 			// loading the same data twice adds them twice.
 			if (data.TryGetValue(Fields.TechPoints, out obj))
 			{
-				GameData gameData = GameControl.game.gameData;
-				gameData.techPoints = (double)gameData.techPoints + Convert.ToDouble(obj);
+				GameControl.game.gameData.techPoints += Convert.ToDouble(obj);
 			}
 			if (data.TryGetValue(Fields.Keys, out obj))
 			{
@@ -975,26 +974,26 @@ namespace meldenex.data.location
 			int count = objList.Count;
 			for (int i = 0; i < count; i++)
 			{
-				Dictionary<string, object> dictionary = objList[i] as Dictionary<string, object>;
-				TileType type = (TileType)Convert.ToInt32(dictionary[Fields.TileType]);
-				int row = Convert.ToInt32(dictionary[Fields.Row]);
-				int col = Convert.ToInt32(dictionary[Fields.Col]);
+				Dictionary<string, object> tileData = objList[i] as Dictionary<string, object>;
+				TileType type = (TileType)Convert.ToInt32(tileData[Fields.TileType]);
+				int row = Convert.ToInt32(tileData[Fields.Row]);
+				int col = Convert.ToInt32(tileData[Fields.Col]);
 				Tile tile;
-				if (dictionary.ContainsKey(Fields.Type))
+				if (tileData.ContainsKey(Fields.Type))
 				{
-					Dictionary<string, object> dictionary2 = dictionary[Fields.Type] as Dictionary<string, object>;
-					ResourceType resourceType = (ResourceType)Convert.ToInt32(dictionary2[Fields.Type]);
-					TileResource tileResource = new TileResource(resourceType, 0L);
-					tileResource.Deserialize(dictionary2);
+					Dictionary<string, object> resourceData = tileData[Fields.Type] as Dictionary<string, object>;
+					ResourceType resourceType = (ResourceType)Convert.ToInt32(resourceData[Fields.Type]);
+					TileResource tileResource = new TileResource(resourceType, 0);
+					tileResource.Deserialize(resourceData);
 					tile = this.CreateTile(type, new Coords(row, col), tileResource);
 				}
 				else
 				{
 					tile = this.CreateTile(type, new Coords(row, col), null);
 				}
-				tile.Deserialize(dictionary);
+				tile.Deserialize(tileData);
 				this.SetTile(tile);
-				this.GetAreaId(Convert.ToInt32(dictionary[Fields.AreaType])).AddTile(tile);
+				this.GetAreaById(Convert.ToInt32(tileData[Fields.AreaType])).AddTile(tile);
 				this.idTiles[tile.id] = tile;
 			}
 		}
@@ -1003,24 +1002,21 @@ namespace meldenex.data.location
 		/// The string is read in groups of 8 values, in the same order Serialize writes them. Any
 		/// incomplete group at the end is ignored.
 		/// </summary>
-		private void LoadRawTiles(string objList)
+		private void LoadRawTiles(string rawTiles)
 		{
-			string[] array = objList.Split(new char[]
+			string[] values = rawTiles.Split(',');
+			int tileCount = values.Length / 8;
+			for (int i = 0; i < tileCount; i++)
 			{
-				','
-			});
-			int num = array.Length / 8;
-			for (int i = 0; i < num; i++)
-			{
-				int num2 = i * 8;
-				int id = int.Parse(array[num2]);
-				int num3 = int.Parse(array[num2 + 1]);
-				TileType type = (TileType)Convert.ToInt32(array[num2 + 2]);
-				int graphicVariation = int.Parse(array[num2 + 3]);
-				ResourceType resType = (ResourceType)Convert.ToInt32(array[num2 + 4]);
-				int row = int.Parse(array[num2 + 5]);
-				int col = int.Parse(array[num2 + 6]);
-				int friendlinessLevel = int.Parse(array[num2 + 7]);
+				int start = i * 8;
+				int id = int.Parse(values[start]);
+				int areaId = int.Parse(values[start + 1]);
+				TileType type = (TileType)Convert.ToInt32(values[start + 2]);
+				int graphicVariation = int.Parse(values[start + 3]);
+				ResourceType resType = (ResourceType)Convert.ToInt32(values[start + 4]);
+				int row = int.Parse(values[start + 5]);
+				int col = int.Parse(values[start + 6]);
+				int friendlinessLevel = int.Parse(values[start + 7]);
 				Tile tile = this.CreateTile(type, new Coords(row, col), null);
 				// Raw tiles store only the resource type, so the resource is rebuilt from map
 				// values instead of being deserialized.
@@ -1029,7 +1025,7 @@ namespace meldenex.data.location
 				tile.graphicVariation = graphicVariation;
 				tile.friendlinessLevel = friendlinessLevel;
 				this.SetTile(tile);
-				this.GetAreaId(num3).AddTile(tile);
+				this.GetAreaById(areaId).AddTile(tile);
 				this.idTiles[tile.id] = tile;
 			}
 		}
@@ -1048,18 +1044,18 @@ namespace meldenex.data.location
 			}
 			try
 			{
-				int num = objs.Count - 1;
-				while (num >= 0)
+				int i = objs.Count - 1;
+				while (i >= 0)
 				{
-					Dictionary<string, object> dictionary = objs[num] as Dictionary<string, object>;
-					Tile tile = this.idTiles[Convert.ToInt32(dictionary[Fields.TileId])];
-					ResourceType resourceType = (ResourceType)Convert.ToInt32(dictionary[Fields.Type]);
+					Dictionary<string, object> buildingData = objs[i] as Dictionary<string, object>;
+					Tile tile = this.idTiles[Convert.ToInt32(buildingData[Fields.TileId])];
+					ResourceType resourceType = (ResourceType)Convert.ToInt32(buildingData[Fields.Type]);
 					Building building = new FactoryBuilding(tile, this.mapValues.techValues.resources[resourceType]);
-					building.Deserialize(dictionary);
+					building.Deserialize(buildingData);
 					this.AddBuilding(tile, building, false);
 					tile.CraftingResource(resourceType);
 					this.idBuildings[building.id] = building;
-					num--;
+					i--;
 				}
 			}
 			catch (Exception ex)
@@ -1076,16 +1072,16 @@ namespace meldenex.data.location
 			}
 			try
 			{
-				int num = objs.Count - 1;
-				while (num >= 0)
+				int i = objs.Count - 1;
+				while (i >= 0)
 				{
-					Dictionary<string, object> dictionary = objs[num] as Dictionary<string, object>;
-					Tile tile = this.idTiles[Convert.ToInt32(dictionary[Fields.TileId])];
+					Dictionary<string, object> buildingData = objs[i] as Dictionary<string, object>;
+					Tile tile = this.idTiles[Convert.ToInt32(buildingData[Fields.TileId])];
 					Building building = new Fabricator(tile);
-					building.Deserialize(dictionary);
+					building.Deserialize(buildingData);
 					this.AddBuilding(tile, building, false);
 					this.idBuildings[building.id] = building;
-					num--;
+					i--;
 				}
 			}
 			catch (Exception ex)
@@ -1102,16 +1098,16 @@ namespace meldenex.data.location
 			}
 			try
 			{
-				int num = objs.Count - 1;
-				while (num >= 0)
+				int i = objs.Count - 1;
+				while (i >= 0)
 				{
-					Dictionary<string, object> dictionary = objs[num] as Dictionary<string, object>;
-					Tile tile = this.idTiles[Convert.ToInt32(dictionary[Fields.TileId])];
+					Dictionary<string, object> buildingData = objs[i] as Dictionary<string, object>;
+					Tile tile = this.idTiles[Convert.ToInt32(buildingData[Fields.TileId])];
 					Building building = new LaunchPad(tile);
-					building.Deserialize(dictionary);
+					building.Deserialize(buildingData);
 					this.AddBuilding(tile, building, false);
 					this.idBuildings[building.id] = building;
-					num--;
+					i--;
 				}
 			}
 			catch (Exception ex)
@@ -1128,18 +1124,18 @@ namespace meldenex.data.location
 			}
 			try
 			{
-				int num = objs.Count - 1;
-				while (num >= 0)
+				int i = objs.Count - 1;
+				while (i >= 0)
 				{
-					Dictionary<string, object> dictionary = objs[num] as Dictionary<string, object>;
-					Tile tile = this.idTiles[Convert.ToInt32(dictionary[Fields.TileId])];
+					Dictionary<string, object> buildingData = objs[i] as Dictionary<string, object>;
+					Tile tile = this.idTiles[Convert.ToInt32(buildingData[Fields.TileId])];
 					// An extractor takes its resource from the tile's own resource type, not from
 					// the saved data.
 					ExtractorBuilding extractorBuilding = new ExtractorBuilding(tile, this.mapValues.techValues.resources[tile.resource.type]);
-					extractorBuilding.Deserialize(dictionary);
+					extractorBuilding.Deserialize(buildingData);
 					this.AddBuilding(tile, extractorBuilding, false);
 					this.idBuildings[extractorBuilding.id] = extractorBuilding;
-					num--;
+					i--;
 				}
 			}
 			catch (Exception ex)
@@ -1156,18 +1152,15 @@ namespace meldenex.data.location
 			}
 			try
 			{
-				int num = objs.Count - 1;
-				while (num >= 0)
+				int i = objs.Count - 1;
+				while (i >= 0)
 				{
-					string[] array = objs[num].ToString().Split(new char[]
-					{
-						','
-					});
-					Tile tile = this.idTiles[int.Parse(array[0])];
-					Building buildingData = new TrainTracks(tile);
-					buildingData.id = int.Parse(array[1]);
-					this.AddBuilding(tile, buildingData, false);
-					num--;
+					string[] ids = objs[i].ToString().Split(',');
+					Tile tile = this.idTiles[int.Parse(ids[0])];
+					Building tracks = new TrainTracks(tile);
+					tracks.id = int.Parse(ids[1]);
+					this.AddBuilding(tile, tracks, false);
+					i--;
 				}
 			}
 			catch (Exception ex)
@@ -1184,15 +1177,15 @@ namespace meldenex.data.location
 			}
 			try
 			{
-				int num = objs.Count - 1;
-				while (num >= 0)
+				int i = objs.Count - 1;
+				while (i >= 0)
 				{
-					Dictionary<string, object> dictionary = objs[num] as Dictionary<string, object>;
-					Tile tile = this.idTiles[Convert.ToInt32(dictionary[Fields.TileId])];
+					Dictionary<string, object> buildingData = objs[i] as Dictionary<string, object>;
+					Tile tile = this.idTiles[Convert.ToInt32(buildingData[Fields.TileId])];
 					TrainStation building = new TrainStation(tile);
-					building.Deserialize(dictionary);
+					building.Deserialize(buildingData);
 					this.AddBuilding(tile, building, false);
-					num--;
+					i--;
 				}
 			}
 			catch (Exception ex)
@@ -1213,31 +1206,30 @@ namespace meldenex.data.location
 			}
 			try
 			{
-				List<Cargo> list = new List<Cargo>();
-				List<TrainStation> list2 = new List<TrainStation>();
-				List<Tile> list3 = new List<Tile>();
-				int count = objs.Count;
+				List<Cargo> cargo = new List<Cargo>();
+				List<TrainStation> route = new List<TrainStation>();
+				List<Tile> path = new List<Tile>();
 				foreach (object current in objs)
 				{
-					Dictionary<string, object> dictionary = current as Dictionary<string, object>;
+					Dictionary<string, object> trainData = current as Dictionary<string, object>;
 					Train train = new Train();
 					this.AddTrain(train);
 					try
 					{
-						list2.Clear();
+						route.Clear();
 						object obj;
-						if (dictionary.TryGetValue(Fields.Route, out obj))
+						if (trainData.TryGetValue(Fields.Route, out obj))
 						{
-							List<object> list4 = obj as List<object>;
-							int count2 = list4.Count;
-							for (int i = 0; i < count2; i++)
+							List<object> entries = obj as List<object>;
+							int count = entries.Count;
+							for (int i = 0; i < count; i++)
 							{
 								try
 								{
-									Tile tile = this.idTiles[Convert.ToInt32(list4[i])];
+									Tile tile = this.idTiles[Convert.ToInt32(entries[i])];
 									if (tile.hasBuilding && tile.building is TrainStation)
 									{
-										list2.Add(tile.building as TrainStation);
+										route.Add(tile.building as TrainStation);
 									}
 								}
 								catch (Exception)
@@ -1245,16 +1237,16 @@ namespace meldenex.data.location
 								}
 							}
 						}
-						list3.Clear();
-						if (dictionary.TryGetValue(Fields.Path, out obj))
+						path.Clear();
+						if (trainData.TryGetValue(Fields.Path, out obj))
 						{
-							List<object> list4 = obj as List<object>;
-							int count2 = list4.Count;
-							for (int j = 0; j < count2; j++)
+							List<object> entries = obj as List<object>;
+							int count = entries.Count;
+							for (int j = 0; j < count; j++)
 							{
 								try
 								{
-									list3.Add(this.idTiles[Convert.ToInt32(list4[j])]);
+									path.Add(this.idTiles[Convert.ToInt32(entries[j])]);
 								}
 								catch (Exception)
 								{
@@ -1263,50 +1255,47 @@ namespace meldenex.data.location
 						}
 						// A path is set only when at least one path tile and one station were
 						// resolved.
-						if (list3.Count >= 1 && list2.Count >= 1)
+						if (path.Count >= 1 && route.Count >= 1)
 						{
-							train.SetPath(new List<Tile>(list3), new List<TrainStation>(list2));
+							train.SetPath(new List<Tile>(path), new List<TrainStation>(route));
 						}
-						if (dictionary.TryGetValue(Fields.Cargo, out obj))
+						if (trainData.TryGetValue(Fields.Cargo, out obj))
 						{
-							list.Clear();
-							List<object> list4 = obj as List<object>;
-							int count2 = list4.Count;
-							for (int k = 0; k < count2; k++)
+							cargo.Clear();
+							List<object> entries = obj as List<object>;
+							int count = entries.Count;
+							for (int k = 0; k < count; k++)
 							{
 								try
 								{
-									Dictionary<string, object> dictionary2 = list4[k] as Dictionary<string, object>;
+									Dictionary<string, object> cargoData = entries[k] as Dictionary<string, object>;
 									Cargo item = default(Cargo);
-									item.Deserialize(dictionary2);
-									item.targetTracks = this.idTiles[Convert.ToInt32(dictionary2[Fields.TargetTracks])];
-									item.source = this.idBuildings[Convert.ToInt32(dictionary2[Fields.Source])];
-									item.target = this.idBuildings[Convert.ToInt32(dictionary2[Fields.Target])];
-									list.Add(item);
+									item.Deserialize(cargoData);
+									item.targetTracks = this.idTiles[Convert.ToInt32(cargoData[Fields.TargetTracks])];
+									item.source = this.idBuildings[Convert.ToInt32(cargoData[Fields.Source])];
+									item.target = this.idBuildings[Convert.ToInt32(cargoData[Fields.Target])];
+									cargo.Add(item);
 								}
 								catch (Exception)
 								{
 									Debug.Log("Error");
 								}
 							}
-							train.cargo.AddRange(list);
+							train.cargo.AddRange(cargo);
 						}
-						train.Deserialize(dictionary);
-						if (dictionary.TryGetValue(Fields.Stops, out obj))
+						train.Deserialize(trainData);
+						if (trainData.TryGetValue(Fields.Stops, out obj))
 						{
 							train.DisableAllStops();
 							// Stops are stored as pairs "extractorId,targetId". An unpaired value
 							// left at the end is ignored.
-							string[] array = (obj as string).Split(new char[]
-							{
-								','
-							});
-							int num = array.Length / 2;
-							for (int l = 0; l < num; l++)
+							string[] stopIds = (obj as string).Split(',');
+							int pairCount = stopIds.Length / 2;
+							for (int l = 0; l < pairCount; l++)
 							{
 								try
 								{
-									train.EnableStop(this.idBuildings[int.Parse(array[l * 2])] as ExtractorBuilding, this.idBuildings[int.Parse(array[l * 2 + 1])]);
+									train.EnableStop(this.idBuildings[int.Parse(stopIds[l * 2])] as ExtractorBuilding, this.idBuildings[int.Parse(stopIds[l * 2 + 1])]);
 								}
 								catch (Exception)
 								{

@@ -76,10 +76,10 @@ namespace meldenex.data.location
                 // SetUnlockBuildings.
                 for (int i = 0; i < 4; i++)
                 {
-                    UnlockBuilding ub = area.unlockBuildings[i];
-                    if (ub != null)
+                    UnlockBuilding unlockBuilding = area.unlockBuildings[i];
+                    if (unlockBuilding != null)
                     {
-                        ub.tile.DeleteBuilding();
+                        unlockBuilding.tile.DeleteBuilding();
                     }
                 }
             }
@@ -87,23 +87,23 @@ namespace meldenex.data.location
             // gives centre 26 and tiles 20 to 32.
             int centerRow = area.coords.row * AREA_WIDTH;
             int centerCol = area.coords.col * AREA_HEIGHT;
-            int colStart = centerRow - AREA_HWIDTH;
-            int colEnd = centerRow + AREA_HWIDTH + 1;
+            int rowStart = centerRow - AREA_HWIDTH;
+            int rowEnd = centerRow + AREA_HWIDTH + 1;
 
-            int rowStart = centerCol - AREA_HHEIGHT;
-            int rowEnd = centerCol + AREA_HHEIGHT + 1;
+            int colStart = centerCol - AREA_HHEIGHT;
+            int colEnd = centerCol + AREA_HHEIGHT + 1;
 
 
-			for (int col = colStart; col < colEnd; col++)
+			for (int row = rowStart; row < rowEnd; row++)
             {
-                for (int row = rowStart; row < rowEnd; row++)
+                for (int col = colStart; col < colEnd; col++)
                 {
-                    Dictionary<int, Tile> tileRow = GetRow(col);
+                    Dictionary<int, Tile> tileRow = GetRow(row);
                     // Tiles that already exist, such as border tiles made for unlock buildings,
                     // are kept and not replaced.
-                    if (!tileRow.ContainsKey(row))
+                    if (!tileRow.ContainsKey(col))
                     {
-                        TileType tileType = GetTileType(col, row);
+                        TileType tileType = GetTileType(row, col);
                         Tile createTile;
                         if (area.type == AreaType.StartArea)
                         {
@@ -111,12 +111,12 @@ namespace meldenex.data.location
                             // are created without one.
                             ResourceType resourceType = mapValues.GetRandomPlainResource();
 
-                            createTile = CreateTile(tileType, new Coords(col, row), new TileResource(resourceType, 1));
+                            createTile = CreateTile(tileType, new Coords(row, col), new TileResource(resourceType, 1));
                             mapValues.SetBaseResource(createTile, resourceType);
                         }
                         else
                         {
-                            createTile = CreateTile(tileType, new Coords(col, row), null);
+                            createTile = CreateTile(tileType, new Coords(row, col), null);
                         }
                         area.AddTile(createTile);
                         SetTile(createTile);
@@ -125,15 +125,13 @@ namespace meldenex.data.location
             }
 
             //  Initializes starting area and connected ones
-            int cRow = area.coords.row * AREA_WIDTH;
-            int cCol = area.coords.col * AREA_HEIGHT;
-            Tile centerTile = GetTile(cRow, cCol);
+            Tile centerTile = GetTile(centerRow, centerCol);
 
             // Areas restored from save already carry their metropolis, so a new one is only built
             // on first exploration.
             if (!area.hasMetropolis)
             {
-                area.AddMetropolis(new global::meldenex.industry.Metropolis(centerTile));
+                area.AddMetropolis(new Metropolis(centerTile));
                 area.metropolis.LoadTask(true);
 
                 // The centre tile is set to friendliness 0 after CreateTile gave it a random 1 to
@@ -182,15 +180,15 @@ namespace meldenex.data.location
             // The array is created once and kept, so rerunning only fills the slots for neighbours
             // that are explored now.
             if (area.unlockBuildings == null) { area.unlockBuildings = new UnlockBuilding[4]; }
-            int cRow = area.coords.row * AREA_WIDTH;
-            int cCol = area.coords.col * AREA_HEIGHT;
-            int colStart = cRow - AREA_HWIDTH;
+            int centerRow = area.coords.row * AREA_WIDTH;
+            int centerCol = area.coords.col * AREA_HEIGHT;
+            int rowStart = centerRow - AREA_HWIDTH;
             // The end bounds have no +1 here, so they land on the last tile inside the area
             // (centre+6), the border cell facing the neighbour.
-            int colEnd = cRow + AREA_HWIDTH;
+            int rowEnd = centerRow + AREA_HWIDTH;
 
-            int rowStart = cCol - AREA_HHEIGHT;
-            int rowEnd = cCol + AREA_HHEIGHT;
+            int colStart = centerCol - AREA_HHEIGHT;
+            int colEnd = centerCol + AREA_HHEIGHT;
 
             //  Prepare buildings locations
             Area left = GetArea(area.coords.row, area.coords.col - 1);
@@ -198,101 +196,101 @@ namespace meldenex.data.location
             // where the player reaches this area from.
             if (left != null && left.explored)
             {
-                Tile createTile = GetTile(cRow, rowStart);
-                if (createTile == null)
+                Tile leftTile = GetTile(centerRow, colStart);
+                if (leftTile == null)
                 {
-                    TileType tileType = GetTileType(cRow, rowStart);
-                    createTile = CreateTile(tileType, new Coords(cRow, rowStart));
-                    SetTile(createTile);
-                    area.AddTile(createTile);
+                    TileType tileType = GetTileType(centerRow, colStart);
+                    leftTile = CreateTile(tileType, new Coords(centerRow, colStart));
+                    SetTile(leftTile);
+                    area.AddTile(leftTile);
                 }
                 // An existing unlock building on the tile is reused so repeated calls do not stack
                 // markers.
-                if (createTile.hasBuilding && createTile.building is UnlockBuilding)
+                if (leftTile.hasBuilding && leftTile.building is UnlockBuilding)
                 {
-                    area.unlockBuildings[0] = createTile.building as UnlockBuilding;
+                    area.unlockBuildings[0] = leftTile.building as UnlockBuilding;
                 }
                 else
                 {
-                    area.unlockBuildings[0] = new UnlockBuilding(createTile);
-                    AddBuilding(createTile, area.unlockBuildings[0], true);
+                    area.unlockBuildings[0] = new UnlockBuilding(leftTile);
+                    AddBuilding(leftTile, area.unlockBuildings[0], true);
                 }
             }
 
             Area right = GetArea(area.coords.row, area.coords.col + 1);
             if (right != null && right.explored)
             {
-                Tile createTile2 = GetTile(cRow, rowEnd);
-                if (createTile2 == null)
+                Tile rightTile = GetTile(centerRow, colEnd);
+                if (rightTile == null)
                 {
-                    TileType tileType = GetTileType(cRow, rowEnd);
-                    createTile2 = CreateTile(tileType, new Coords(cRow, rowEnd));
-                    SetTile(createTile2);
-                    area.AddTile(createTile2);
+                    TileType tileType = GetTileType(centerRow, colEnd);
+                    rightTile = CreateTile(tileType, new Coords(centerRow, colEnd));
+                    SetTile(rightTile);
+                    area.AddTile(rightTile);
                 }
-                if (createTile2.hasBuilding && createTile2.building is UnlockBuilding)
+                if (rightTile.hasBuilding && rightTile.building is UnlockBuilding)
                 {
-                    area.unlockBuildings[1] = createTile2.building as UnlockBuilding;
+                    area.unlockBuildings[1] = rightTile.building as UnlockBuilding;
                 }
                 else
                 {
-                    area.unlockBuildings[1] = new UnlockBuilding(createTile2);
-                    AddBuilding(createTile2, area.unlockBuildings[1], true);
+                    area.unlockBuildings[1] = new UnlockBuilding(rightTile);
+                    AddBuilding(rightTile, area.unlockBuildings[1], true);
                 }
             }
 
             Area top = GetArea(area.coords.row - 1, area.coords.col);
             if (top != null && top.explored)
             {
-                Tile createTile3 = GetTile(colStart, cCol);
-                if (createTile3 == null)
+                Tile topTile = GetTile(rowStart, centerCol);
+                if (topTile == null)
                 {
-                    TileType tileType = GetTileType(colStart, cCol);
-                    createTile3 = CreateTile(tileType, new Coords(colStart, cCol));
-                    SetTile(createTile3);
-                    area.AddTile(createTile3);
+                    TileType tileType = GetTileType(rowStart, centerCol);
+                    topTile = CreateTile(tileType, new Coords(rowStart, centerCol));
+                    SetTile(topTile);
+                    area.AddTile(topTile);
                 }
-                if (createTile3.hasBuilding && createTile3.building is UnlockBuilding)
+                if (topTile.hasBuilding && topTile.building is UnlockBuilding)
                 {
-                    area.unlockBuildings[2] = createTile3.building as UnlockBuilding;
+                    area.unlockBuildings[2] = topTile.building as UnlockBuilding;
                 }
                 else
                 {
-                    area.unlockBuildings[2] = new UnlockBuilding(createTile3);
-                    AddBuilding(createTile3, area.unlockBuildings[2], true);
+                    area.unlockBuildings[2] = new UnlockBuilding(topTile);
+                    AddBuilding(topTile, area.unlockBuildings[2], true);
                 }
             }
 
             Area bottom = GetArea(area.coords.row + 1, area.coords.col);
             if (bottom != null && bottom.explored)
             {
-                Tile createTile4 = GetTile(colEnd, cCol);
-                if (createTile4 == null)
+                Tile bottomTile = GetTile(rowEnd, centerCol);
+                if (bottomTile == null)
                 {
-                    TileType tileType = GetTileType(colEnd, cCol);
-                    createTile4 = CreateTile(tileType, new Coords(colEnd, cCol));
-                    SetTile(createTile4);
-                    area.AddTile(createTile4);
+                    TileType tileType = GetTileType(rowEnd, centerCol);
+                    bottomTile = CreateTile(tileType, new Coords(rowEnd, centerCol));
+                    SetTile(bottomTile);
+                    area.AddTile(bottomTile);
                 }
-                if (createTile4.hasBuilding && createTile4.building is UnlockBuilding)
+                if (bottomTile.hasBuilding && bottomTile.building is UnlockBuilding)
                 {
-                    area.unlockBuildings[3] = createTile4.building as UnlockBuilding;
+                    area.unlockBuildings[3] = bottomTile.building as UnlockBuilding;
                 }
                 else
                 {
-                    area.unlockBuildings[3] = new UnlockBuilding(createTile4);
-                    AddBuilding(createTile4, area.unlockBuildings[3], true);
+                    area.unlockBuildings[3] = new UnlockBuilding(bottomTile);
+                    AddBuilding(bottomTile, area.unlockBuildings[3], true);
                 }
             }
         }
 
         public override Area GetArea(int row, int col)
         {
-            Dictionary<int, Area> rows = GetAreaRow(row);
+            Dictionary<int, Area> areaRow = GetAreaRow(row);
 
             // The ContainsKey check returns null for a missing column; GetAreaRow has already
             // added an empty row for an unknown row.
-            if (!rows.ContainsKey(col))
+            if (!areaRow.ContainsKey(col))
             {
                 return null;
             }
@@ -300,7 +298,7 @@ namespace meldenex.data.location
             return GetAreaRow(row)[col];
         }
 
-        public override Area GetAreaId(int aid)
+        public override Area GetAreaById(int aid)
         {
             // Throws KeyNotFoundException for an unknown id.
             return idAreas[aid];
@@ -369,7 +367,7 @@ namespace meldenex.data.location
 
         public override void Deserialize(Dictionary<string, object> data)
         {
-            int rows, cols, row, col;
+            int count, row, col;
             Tile tile;
             Dictionary<string, object> e, m;
             object tmp, m_tmp;
@@ -381,9 +379,9 @@ namespace meldenex.data.location
             if (data.TryGetValue(Fields.Areas, out tmp))
             {
                 l = tmp as List<object>;
-                rows = l.Count;
+                count = l.Count;
 
-                for (int i = 0; i < rows; i++)
+                for (int i = 0; i < count; i++)
                 {
                     e = l[i] as Dictionary<string, object>;
 
@@ -407,13 +405,13 @@ namespace meldenex.data.location
                 l = tmp as List<object>;
                 // Every unexplored area gets the same level, one past the count of unlocked areas.
                 int nextLevel = unlockedAreas + 1;
-                rows = l.Count;
+                count = l.Count;
 
-                for (int i = 0; i < rows; i++)
+                for (int i = 0; i < count; i++)
                 {
                     e = l[i] as Dictionary<string, object>;
 
-                    a = GetAreaId(Convert.ToInt32(e[Fields.Id]));
+                    a = GetAreaById(Convert.ToInt32(e[Fields.Id]));
 
                     if (!a.explored) //If not explored, increment level
                     {
