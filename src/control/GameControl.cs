@@ -1383,7 +1383,7 @@ namespace meldenex.control
 
             if(trainStation != null)
             {
-                train.currenTile = trainStation.tile;
+                train.currentTile = trainStation.tile;
             }
                 
             Save();

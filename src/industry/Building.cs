@@ -24,9 +24,9 @@ namespace meldenex.industry
 
         public string name;
 
-		public global::meldenex.data.BuildingType type; 
-        public global::meldenex.data.BuildingMode mode;
-        public global::meldenex.data.WarningType warningType;
+		public BuildingType type; 
+        public BuildingMode mode;
+        public WarningType warningType;
 
 		public bool warning;
 
@@ -43,17 +43,17 @@ namespace meldenex.industry
 			baseLevel = 1;
 			level = baseLevel;
 			warning = false;
-            warningType = global::meldenex.data.WarningType.None;
-            mode = global::meldenex.data.BuildingMode.Store;
+            warningType = WarningType.None;
+            mode = BuildingMode.Store;
 		}
 
-        public virtual void SetWarning(global::meldenex.data.WarningType type)
+        public virtual void SetWarning(WarningType type)
         {
             // The tile is notified only when the warning type actually changes, which keeps
             // redraws down.
             if (warningType != type)
             {
-                warning = (type == global::meldenex.data.WarningType.None) ? false : true;
+                warning = type != WarningType.None;
                 warningType = type;
 
                 if (tile.tileUpdated != null)
@@ -71,17 +71,17 @@ namespace meldenex.industry
 		{
 		}
 		
-		public virtual meldenex.data.ResourceType GetProductionType()
+		public virtual ResourceType GetProductionType()
 		{
-			return global::meldenex.data.ResourceType.NULL;
+			return ResourceType.NULL;
 		}
 		
-		public virtual bool HasCraftingRequirement(global::meldenex.data.ResourceType type)
+		public virtual bool HasCraftingRequirement(ResourceType type)
 		{
 			return false;
 		}
 
-        public virtual long CraftingRequiredAmount(meldenex.data.ResourceType type)
+        public virtual long CraftingRequiredAmount(ResourceType type)
         {
             return 0;
         }
@@ -103,12 +103,12 @@ namespace meldenex.industry
         public virtual Dictionary<string, object> Serialize()
         {
             Dictionary<string, object> data = new Dictionary<string, object>();
-            data.Add(global::meldenex.data.Fields.Id, id);
-            data.Add(global::meldenex.data.Fields.Name, name);
-            data.Add(global::meldenex.data.Fields.TileId, tile.id);
-            data.Add(global::meldenex.data.Fields.BaseLevel, baseLevel);
-            data.Add(global::meldenex.data.Fields.Level, level);
-            data.Add(global::meldenex.data.Fields.Mode, (int)mode);
+            data.Add(Fields.Id, id);
+            data.Add(Fields.Name, name);
+            data.Add(Fields.TileId, tile.id);
+            data.Add(Fields.BaseLevel, baseLevel);
+            data.Add(Fields.Level, level);
+            data.Add(Fields.Mode, (int)mode);
 
 
             return data;
@@ -117,32 +117,32 @@ namespace meldenex.industry
         public virtual void Deserialize(Dictionary<string, object> data)
         {
             object tmp = null;
-            if (data.TryGetValue(global::meldenex.data.Fields.Id, out tmp))
+            if (data.TryGetValue(Fields.Id, out tmp))
             {
                 id = Convert.ToInt32(tmp);
             }
-            if (data.TryGetValue(global::meldenex.data.Fields.Name, out tmp))
+            if (data.TryGetValue(Fields.Name, out tmp))
             {
                 name = tmp.ToString();
             }
-            if (data.TryGetValue(global::meldenex.data.Fields.BaseLevel, out tmp))
+            if (data.TryGetValue(Fields.BaseLevel, out tmp))
             {
                 // Saved levels below 1 are raised to 1.
                 baseLevel = Mathf.Max(1, Convert.ToInt32(tmp));
             }
-            if (data.TryGetValue(global::meldenex.data.Fields.Level, out tmp))
+            if (data.TryGetValue(Fields.Level, out tmp))
             {
                 level = Mathf.Max(1, Convert.ToInt32(tmp));
             }
-            if (data.TryGetValue(global::meldenex.data.Fields.Mode, out tmp))
+            if (data.TryGetValue(Fields.Mode, out tmp))
             {
-                mode = (meldenex.data.BuildingMode)Convert.ToInt32(tmp);
+                mode = (BuildingMode)Convert.ToInt32(tmp);
             }
             // An Off mode is shown as a warning on load, because the mode is set directly without
             // SetWarning.
-            if(mode == global::meldenex.data.BuildingMode.Off)
+            if(mode == BuildingMode.Off)
             {
-                SetWarning(global::meldenex.data.WarningType.Off);
+                SetWarning(WarningType.Off);
             }
             // Derived values such as cost are computed again after the levels are loaded.
             UpdateValues();

@@ -16,7 +16,7 @@ namespace meldenex.industry
     /// </summary>
     public class ExtractorBuilding : Building
 	{
-		public meldenex.resources.Resource resource;
+		public Resource resource;
 
         public Storage storage;
         public Management management;
@@ -70,7 +70,7 @@ namespace meldenex.industry
             produced += (long)(management.CalculateProduction(producedAmount) * (int)GameControl.game.gameData.boostMultiplier * (float)tile.area.map.boost);
 		}
         
-		public override meldenex.data.ResourceType GetProductionType()
+		public override ResourceType GetProductionType()
 		{
 			return resource.type;
 		}
@@ -188,15 +188,15 @@ namespace meldenex.industry
 					sendAmount = Math.Min(storage.stored, destination.factoryResource.ingredient1.quantity);
 					break;
 				case BuildingType.Fabricator:
-                    Fabricator f = (target as Fabricator);
+                    Fabricator fabricator = target as Fabricator;
                     if (type == BuildingType.Metropolis)
                     {
-                        Metropolis metro = (this as Metropolis);
-                        sendAmount = Math.Min(metro.engineers, f.CraftingRequiredAmount(ResourceType.Engineer));
+                        Metropolis metro = this as Metropolis;
+                        sendAmount = Math.Min(metro.engineers, fabricator.CraftingRequiredAmount(ResourceType.Engineer));
                     }
                     else
                     {
-                        sendAmount = Math.Min(storage.stored, f.CraftingRequiredAmount(resource.type));
+                        sendAmount = Math.Min(storage.stored, fabricator.CraftingRequiredAmount(resource.type));
                     }
 
 					break;
@@ -250,7 +250,7 @@ namespace meldenex.industry
         {
             Dictionary<string, object> data = base.Serialize();
 
-            data.Add(global::meldenex.data.Fields.Storage, storage.Serialize());
+            data.Add(Fields.Storage, storage.Serialize());
             return data;
         }
 
@@ -259,7 +259,7 @@ namespace meldenex.industry
             base.Deserialize(data);
 
             object tmp = null;
-            if (data.TryGetValue(global::meldenex.data.Fields.Storage, out tmp))
+            if (data.TryGetValue(Fields.Storage, out tmp))
             {
                 storage.Deserialize(tmp as Dictionary<string, object>);
             }

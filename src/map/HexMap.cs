@@ -34,13 +34,13 @@ namespace meldenex.map
 
         public int clouds;
         public Zeppelin zeppelin = new Zeppelin();
-        public meldenex.data.location.Map shown;
+        public Map shown;
         public Tile selected;
         public Dictionary<Tile, HexTile> tiles = new Dictionary<Tile, HexTile>();
         public Dictionary<Train, TrainView> trains = new Dictionary<Train, TrainView>();
         public List<MovingCargo> cargo = new List<MovingCargo>();
 
-        public void UpdateMap(meldenex.data.location.Map source)
+        public void UpdateMap(Map source)
         {
             if (shown != source) Clear();
             shown = source;
@@ -134,12 +134,12 @@ namespace meldenex.map
         void Place(TrainView view)
         {
             view.name = view.train.name;
-            if (view.train.currenTile != null) view.position = HexTile.Position(view.train.currenTile.coords);
+            if (view.train.currentTile != null) view.position = HexTile.Position(view.train.currentTile.coords);
         }
 
         public void AddCargo(bool loading, Train train, Cargo item, int index)
         {
-            Vector3 at = train.currenTile != null ? HexTile.Position(train.currenTile.coords) : Vector3.zero;
+            Vector3 at = train.currentTile != null ? HexTile.Position(train.currentTile.coords) : Vector3.zero;
             Building other = loading ? item.source : item.target;
             Vector3 there = other != null && other.tile != null ? HexTile.Position(other.tile.coords) : at;
             Move(item.type, item.amount, loading ? there : at, loading ? at : there);

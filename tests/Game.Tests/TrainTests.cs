@@ -34,7 +34,7 @@ namespace Game.Tests
             foreach (int col in new[] { -2, -1, 0, 1, 0, -1, -2, -3 })
             {
                 Play.Frames(1);
-                Assert.Equal(col, train.currenTile.coords.col);
+                Assert.Equal(col, train.currentTile.coords.col);
                 Assert.Equal(col == 1 ? s[1] : col == -3 ? s[0] : null, train.station);
             }
         }
@@ -218,7 +218,7 @@ namespace Game.Tests
             Until(() => train.weight > 0);
             game.OnSelectTile(train.route[0].tile);
             Ui.newTrain.onClick.Invoke();
-            Func<string> trains = () => string.Join("\n", GameControl.game.map.trains.Select(t => t.currenTile.id + JsonSerializer.Serialize(t.Serialize())));
+            Func<string> trains = () => string.Join("\n", GameControl.game.map.trains.Select(t => t.currentTile.id + JsonSerializer.Serialize(t.Serialize())));
             string before = trains();
             game.map.lastTimeStamp = DateTime.Now.AddSeconds(-60);
             game.Save();

@@ -1313,20 +1313,20 @@ namespace meldenex.data.location
 								{
 									this.trainStations[0]
 								});
-								train.currenTile = train.station.tile;
+								train.currentTile = train.station.tile;
 							}
 							else if (this.trainTracks.Count > 0)
 							{
-								train.currenTile = this.trainTracks[0].tile;
+								train.currentTile = this.trainTracks[0].tile;
 							}
 						}
 						else if (train.pathI != -1 && train.path.Count > train.pathI)
 						{
-							train.currenTile = train.path[train.pathI];
+							train.currentTile = train.path[train.pathI];
 						}
 						else if (train.station != null)
 						{
-							train.currenTile = train.station.tile;
+							train.currentTile = train.station.tile;
 						}
 					}
 					catch (Exception ex)

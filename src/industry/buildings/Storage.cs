@@ -100,8 +100,8 @@ namespace meldenex.industry.buildings
         {
             Dictionary<string, object> data = new Dictionary<string, object>();
 
-            data.Add(global::meldenex.data.Fields.Level, level);
-            data.Add(global::meldenex.data.Fields.Value, stored);
+            data.Add(Fields.Level, level);
+            data.Add(Fields.Value, stored);
 
             return data;
         }
@@ -110,13 +110,13 @@ namespace meldenex.industry.buildings
         {
             object tmp = null;
 
-            if (data.TryGetValue(global::meldenex.data.Fields.Level, out tmp))
+            if (data.TryGetValue(Fields.Level, out tmp))
             {
                 // SetLevel runs before the stored value is set, because it clears isFull; isFull
                 // is not worked out again from stored on load.
                 SetLevel(Convert.ToInt32(tmp));
             }
-            if (data.TryGetValue(global::meldenex.data.Fields.Value, out tmp))
+            if (data.TryGetValue(Fields.Value, out tmp))
             {
                 stored = Convert.ToInt64(tmp);
             }

@@ -23,7 +23,7 @@ namespace meldenex.industry.transport
         public long weight;
         public long weightLimit;
 
-        public Tile currenTile;
+        public Tile currentTile;
         public TrainStation station;
         public List<TrainStation> route = new List<TrainStation>();
         public List<Tile> path;
@@ -56,14 +56,14 @@ namespace meldenex.industry.transport
         /// </summary>
         public void SetPath(List<Tile> path, List<TrainStation> route)
         {
-            TrainStation heading = station == null && currenTile != null && this.route.Count > 0 ? NextStation() : null;
+            TrainStation heading = station == null && currentTile != null && this.route.Count > 0 ? NextStation() : null;
             if (this.route.Count > 0 && (route.Count == 0 || this.route[0] != route[0])) { this.route[0].RemoveTrain(this); }
             if (route.Count > 0) { route[0].AddTrain(this); }
             this.route = route;
             if (path == null || route.Count == 0)
             {
                 DropPath();
-                if (station == null && currenTile == null && route.Count > 0) { station = route[0]; }
+                if (station == null && currentTile == null && route.Count > 0) { station = route[0]; }
                 if (station != null && !route.Contains(station)) { station = null; }
                 routeI = station != null ? route.IndexOf(station) : route.Contains(heading) ? (route.IndexOf(heading) + route.Count - 1) % route.Count : route.Count - 1;
                 return;
@@ -75,7 +75,7 @@ namespace meldenex.industry.transport
         {
             station = null;
             pathI = 0;
-            currenTile = path[0];
+            currentTile = path[0];
         }
 
         public void TickUpdate()
@@ -84,9 +84,9 @@ namespace meldenex.industry.transport
             if (pathI < path.Count - 1)
             {
                 pathI++;
-                currenTile = path[pathI];
+                currentTile = path[pathI];
             }
-            if (pathI >= path.Count - 1) { Arrive(currenTile.building as TrainStation); }
+            if (pathI >= path.Count - 1) { Arrive(currentTile.building as TrainStation); }
         }
 
         void Arrive(TrainStation arrived)
@@ -336,8 +336,8 @@ namespace meldenex.industry.transport
             data.Add(Fields.Route, ids);
             // A train waiting for its path saves the one it would take, or else the tile it stands
             // on, because a train loaded without a path is put back on the first station alone.
-            List<Tile> tiles = hasPath ? path : (route.Count >= 2 && currenTile != null ? MapOf(currenTile).FindPath(currenTile, NextStation().tile) : null);
-            if (tiles == null && currenTile != null) { tiles = new List<Tile>() { currenTile }; }
+            List<Tile> tiles = hasPath ? path : (route.Count >= 2 && currentTile != null ? MapOf(currentTile).FindPath(currentTile, NextStation().tile) : null);
+            if (tiles == null && currentTile != null) { tiles = new List<Tile>() { currentTile }; }
             ids = new List<int>();
             for (int i = 0; tiles != null && i < tiles.Count; i++) { ids.Add(tiles[i].id); }
             data.Add(Fields.Path, ids);
@@ -376,7 +376,7 @@ namespace meldenex.industry.transport
             else
             {
                 pathI = Mathf.Min(pathI, path.Count - 1);
-                currenTile = path[Mathf.Max(0, pathI)];
+                currentTile = path[Mathf.Max(0, pathI)];
             }
             UpdateValues();
         }

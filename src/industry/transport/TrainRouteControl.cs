@@ -37,7 +37,7 @@ namespace meldenex.industry.transport
             {
                 Train train = trains[i];
                 if (train.hasPath || train.route.Count < 2) { continue; }
-                List<Tile> path = map.FindPath(train.currenTile, train.NextStation().tile);
+                List<Tile> path = map.FindPath(train.currentTile, train.NextStation().tile);
                 if (path != null) { train.SetPath(path, train.route); }
             }
         }

@@ -131,7 +131,7 @@ namespace meldenex.ui.components
         public override void TickUpdate()
         {
             if (train == null) return;
-            tile = train.currenTile;
+            tile = train.currentTile;
             title.text = train.name;
             level.text = "Level " + train.level;
             info.text = train.route.Count + " stops, " + Formater.FormatNumber(train.weight, true) + " / " + Formater.FormatNumber(train.weightLimit, true);

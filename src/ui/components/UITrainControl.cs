@@ -76,7 +76,7 @@ namespace meldenex.ui.components
 
         public void TickUpdate()
         {
-            labelCoords.text = train.currenTile.coords.ToString();
+            labelCoords.text = train.currentTile.coords.ToString();
             storage.SetStorage(train.weight, train.weightLimit);
             labelUpdateCost.text = Formater.FormatNumber(train.updateCost, true);
             // Shows how much the weight limit would grow after buying GetBuyAmount levels, e.g. a
