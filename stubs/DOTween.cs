@@ -78,7 +78,6 @@ namespace DG.Tweening
         public static Tween DelayedCall(float delay, TweenCallback callback, bool ignoreTimeScale = true)
         {
             Tween t = new Tween(delay);
-            t.ease = Ease.Linear;
             t.onComplete = callback;
             return t;
         }

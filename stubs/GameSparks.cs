@@ -104,7 +104,7 @@ namespace GameSparks
                     stored = Read();
                     int since = DaysSinceClaim(stored);
                     result["due"] = since != 0;
-                    result["days"] = since < 0 ? 0L : (long)((stored.days + 1) % 8);
+                    result["days"] = since < 0 ? 0L : (stored.days + 1) % 8;
                     break;
                 case DAILY_CLAIM:
                     stored = Read();

@@ -284,7 +284,6 @@ namespace UnityEngine
 
     public static class Time
     {
-        internal static double elapsed;
         public static float deltaTime { get; internal set; }
     }
 
@@ -404,7 +403,6 @@ namespace UnityEngine
             Application.openedURLs.Clear();
             playing = false;
             frame = 0;
-            Time.elapsed = 0;
             Time.deltaTime = 0;
             PlayerPrefs.Forget();
             DG.Tweening.TweenRunner.Clear();
@@ -424,7 +422,6 @@ namespace UnityEngine
         {
             frame++;
             Time.deltaTime = deltaTime;
-            Time.elapsed += Time.deltaTime;
             Input.keys.UnionWith(pressed);
             pressed.Clear();
             if (tapPending) { Input.mouseUp = true; Input.mousePosition = tapPoint; tapPending = false; }
@@ -494,8 +491,7 @@ namespace UnityEngine
             {
                 if (c.done) continue;
                 if (c.owner.destroyed) { c.done = true; continue; }
-                bool ready = frame >= c.waitFrame;
-                if (ready) Advance(c);
+                if (frame >= c.waitFrame) Advance(c);
             }
             inCoroutineStep = false;
             coroutines.RemoveAll(c => c.done);

@@ -11,8 +11,8 @@ namespace meldenex.control
         static readonly string[] suffixes = { "", "K", "M", "B", "T", "Qa", "Qi", "Sx", "Sp", "Oc", "No", "Dc" };
 
         /// <summary>
-        /// short = true gives the compact form with a suffix from 1,000 up: 1250 reads "1.25K",
-        /// 2,000,000 reads "2.00M". short = false gives whole digits with separators, "1,250",
+        /// isShort = true gives the compact form with a suffix from 1,000 up: 1250 reads "1.25K",
+        /// 2,000,000 reads "2.00M". isShort = false gives whole digits with separators, "1,250",
         /// and the compact form only from a quadrillion up. Under 1,000 both give the rounded
         /// whole number, e.g. "500".
         /// </summary>
