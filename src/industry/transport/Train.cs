@@ -198,23 +198,23 @@ namespace meldenex.industry.transport
                 stopSources.RemoveAt(i);
                 stopTargets.RemoveAt(i);
             }
-            for (int a = 0; a < route.Count; a++)
+            for (int i = 0; i < route.Count; i++)
             {
                 for (int d = 0; d < 6; d++)
                 {
-                    ExtractorBuilding source = BuildingAt(route[a].tile, d) as ExtractorBuilding;
-                    if (source != null) { EnableStopsFrom(source, route[a]); }
+                    ExtractorBuilding source = BuildingAt(route[i].tile, d) as ExtractorBuilding;
+                    if (source != null) { EnableStopsFrom(source, route[i]); }
                 }
             }
         }
 
         void EnableStopsFrom(ExtractorBuilding source, TrainStation from)
         {
-            for (int b = 0; b < route.Count; b++)
+            for (int i = 0; i < route.Count; i++)
             {
-                for (int e = 0; route[b] != from && e < 6; e++)
+                for (int d = 0; route[i] != from && d < 6; d++)
                 {
-                    Building target = BuildingAt(route[b].tile, e);
+                    Building target = BuildingAt(route[i].tile, d);
                     if (target != null && target != source && target.HasCraftingRequirement(source.resource.type)) { EnableStop(source, target); }
                 }
             }
